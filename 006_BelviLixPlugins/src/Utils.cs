@@ -22,7 +22,10 @@ namespace BelviLix.Plugins
             NONE = 1,
             COOLING = 1 << 1,
             HEATING = 1 << 2,
-            BOTH = 1 << 3
+            BOTH = 1 << 3,
+            // The names the view models read the cooling and heating values by.
+            CoolingSupply = COOLING,
+            HeatingSupply = HEATING
         };
 
         /// <summary>

@@ -9,6 +9,13 @@ namespace BelviLix.Plugins.Models.Spaces
         DrawRectangularArea,
         DrawPolygonArea,
         MEPSpaceSelection,
-        MEPSpacePreSelection
+        MEPSpacePreSelection,
+        // The names the applications and views use for the same selections.
+        NoType = NotDefined,
+        Rectangle = DrawRectangularArea,
+        Contour = DrawPolygonArea,
+        DetailLine = DrawPolygonArea,
+        Room = MEPSpaceSelection,
+        SelectByRoomOrArea = MEPSpaceSelection
     }
 }
