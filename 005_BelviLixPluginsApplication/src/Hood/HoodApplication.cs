@@ -55,7 +55,7 @@ namespace BelviLix.Plugins.Application.Hood
                 {
                     // First throws if HoodModules is empty; only the first module's product code
                     // is recorded.
-                    AddStatistics(this, BelviLixPluginStatistics.Action.Create, hood.HoodModules.First().ProductCode, result, GetPlatformName(), GetPlatformVersion(), hood.StatisticsProductClass(), hood.StatisticsCustomClass());
+                    AddStatistics(this, BelviLixPluginStatistics.Action.Insert, hood.HoodModules.First().ProductCode, result, GetPlatformName(), GetPlatformVersion(), hood.StatisticsProductClass(), hood.StatisticsCustomClass());
                 }
             }
         }

@@ -96,7 +96,7 @@ namespace BelviLix.Plugins.Application.Pump
                 // Statistics are recorded only when InsertPump returns a non-empty result.
                 if (!string.IsNullOrEmpty(result2))
                 {
-                    this.AddStatistics(this, BelviLixPluginStatistics.Action.Create, pump.GetProductCodeAll(), result2, this.GetPlatformName(), this.GetPlatformVersion(), pump.StatisticsProductClass(), pump.StatisticsCustomClass());
+                    this.AddStatistics(this, BelviLixPluginStatistics.Action.Insert, pump.GetProductCodeAll(), result2, this.GetPlatformName(), this.GetPlatformVersion(), pump.StatisticsProductClass(), pump.StatisticsCustomClass());
                 }
             }
             catch

@@ -19,7 +19,7 @@ namespace BelviLix.Plugins.Application.Pump
         /// <param name="applicationName">Name of the application</param>
         /// <param name="viewModel">Data viewmodel</param>
         /// <returns name="operation">Product placement operation</returns>
-        public abstract Models.Pump.Pump StartInsertOperation(string platform, Version pluginVersion, string applicationName, PumpPipeworkSelectionViewModel viewModel, PlatformSettings settings);
+        public abstract BelviLix.Plugins.Models.Pump.Pump StartInsertOperation(string platform, Version pluginVersion, string applicationName, PumpPipeworkSelectionViewModel viewModel, PlatformSettings settings);
 
         /// <summary>
         /// Validate the xml string

@@ -4,7 +4,7 @@ using BelviLix.Plugins.Application.Converters;
 using BelviLix.Plugins.Application.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using System.IO;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;

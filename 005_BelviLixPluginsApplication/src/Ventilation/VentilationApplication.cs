@@ -3,7 +3,7 @@ using BelviLix.Plugins.Application.Space;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Application.Views;
 using BelviLix.Plugins.Common;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.DataAccess.ModelStatistics;
 using System;
 using System.Collections.Generic;

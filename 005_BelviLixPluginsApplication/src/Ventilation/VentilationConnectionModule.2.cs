@@ -4,7 +4,7 @@ using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.Comfort;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
 using System;
@@ -16,14 +16,12 @@ namespace BelviLix.Plugins.Application.Ventilation
     /// caller treats as cancelled. Platform modules override these to run the real selection
     /// operations.
     /// </summary>
-    public abstract class VentilationConnectionModule
+    public abstract partial class VentilationConnectionModule
     {
         protected VentilationConnectionModule()
         {
         }
 
-        public virtual AirDevice StartInsertOperation(string platform, Version pluginVersion, string applicationName) { return new AirDevice(); }
-        public virtual ClimateBeam StartInsertClimateBeamOperation(string platform, Version pluginVersion, string appName) { return new ClimateBeam(); }
         public virtual Silencer StartInsertSilencerOperation(string platform, Version pluginVersion, string applicationName, DuctData ductData) { return null; }
         public virtual AirDevicePackage StartAirDevicePackageInsertOperation(string platform, Version pluginVersion, string applicationName, Version platformVersion) { return new AirDevicePackage(); }
     }

@@ -9,7 +9,7 @@ namespace BelviLix.Plugins.Application.Ventilation
     /// The base for platform connectors. Only the air-device insert is required; the others are
     /// optional.
     /// </summary>
-    public abstract class VentilationConnectionModule : BaseConnectionModule
+    public abstract partial class VentilationConnectionModule : BaseConnectionModule
     {
         public abstract AirDevice StartInsertOperation(string platform, Version pluginVersion, string applicationName);
 
@@ -25,11 +25,6 @@ namespace BelviLix.Plugins.Application.Ventilation
         public virtual AirDevicePackage StartAirDevicePackageInsertOperation(string platform, Version pluginVersion, string applicationName, int belviLixVersion)
         {
             return new AirDevicePackage();
-        }
-
-        public virtual Silencer StartInsertSilencerOperation(string platform, Version pluginVersion, string applicationName, DuctData ductData)
-        {
-            return new Silencer();
         }
 
         public virtual string CloudGetManufacturerArticleNumber(string qpdId, int classId)

@@ -3,13 +3,13 @@ using BelviLix.Plugins.Application.Properties;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.Common;
 using BelviLix.Plugins.Converters;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Pump;
 using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using EWA_SystemType = SyradexDefines.EWA_SystemType;
+using EWA_SystemType = MagiDefines.EWA_SystemType;
 
 namespace BelviLix.Plugins.Application.Views
 {
