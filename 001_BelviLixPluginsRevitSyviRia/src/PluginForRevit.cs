@@ -406,7 +406,7 @@ namespace BelviLix.Plugins.Revit.SyviRia
             // UpdateRibbonButtons finds the button by this same string.
             AddPluginButton(thisAssemblyPath, panel, Properties.LocalizedLanguage.strCommandImportAHU,
                 "BelviLix.Plugins.Revit.SyviRia.ImportAhu", ToImageSource(new Bitmap(Properties.Resources.Import16x16)),
-                ToImageSource(new Bitmap(Properties.Resources.Import32x32)), Properties.LocalizedLanguage.strCommandImportAHUTooltip,
+                ToImageSource(new Bitmap(Properties.Resources.Import32x32)), string.Format(Properties.LocalizedLanguage.strCommandImportAHUTooltip, AhuDimensioningSoftwareName),
                 string.Format(Properties.LocalizedLanguage.strCommandImportAHUDescription, CustomerName), ToImageSource(new Bitmap(Properties.Resources.logo)));
         }
 

@@ -124,6 +124,7 @@ namespace Autodesk.Revit.DB
         ExhaustAir = 3,
         Fitting = 4,
         Global = 5,
+        OtherAir = 6,
     }
 
     public enum PipeSystemType
@@ -150,6 +151,7 @@ namespace Autodesk.Revit.DB
         SupplyAir = 1,
         ReturnAir = 2,
         ExhaustAir = 3,
+        OtherAir = 4,
         SupplyHydronic = 7,
         ReturnHydronic = 8,
         DomesticHotWater = 10,

@@ -144,12 +144,30 @@ namespace BelviLix.Plugins.Models.AHU
         }
 
         /// <summary>
-        /// Warns for each air side whose largest system pressure drop (PressureDrop&lt;Side&gt;Max_Pa)
-        /// is above the pressure drop the unit was sized for (PressureDrop&lt;Side&gt;_Pa).
+        /// Warns for the supply and extract sides whose connected systems' flow, in whole l/s,
+        /// differs from the flow the unit was sized for (AirFlow&lt;Side&gt;_ls), and for each air side
+        /// whose largest system pressure drop (PressureDrop&lt;Side&gt;Max_Pa, taken again from the
+        /// connected systems) is above the pressure drop the unit was sized for
+        /// (PressureDrop&lt;Side&gt;_Pa).
         /// </summary>
         public IEnumerable<string> Validate(CustomerData customerData, bool useBelviLixParam)
         {
             List<string> warnings = new List<string>();
+            foreach (string side in new[] { "Supply", "Extract" })
+            {
+                string flowId = "AirFlow" + side + "_ls";
+                List<SystemData> systems = AllSystems(ConnectionSystems).Where(s => s.SystemType == AirSideTypes[side]).ToList();
+                if (systems.Count > 0 && Properties.HasProperty(flowId))
+                {
+                    double sized = Properties.GetPropertyValue<double>(flowId);
+                    double flow = systems.Sum(s => s.AirFlow_ls);
+                    if (Math.Round(flow) != Math.Round(sized))
+                    {
+                        warnings.Add(string.Format(CultureInfo.InvariantCulture, "{0} air flow of the ductwork ({1:0} l/s) differs from the air flow the unit is sized for ({2:0} l/s).", side, flow, sized));
+                    }
+                }
+            }
+            CalculateDpMinMaxLimits();
             foreach (string side in AirSideTypes.Keys)
             {
                 string sizedId = "PressureDrop" + side + "_Pa";
