@@ -100,6 +100,11 @@ namespace BelviLix.Tests
                 transaction.Commit();
             }
 
+            // Selected for validation, the unit is checked against the ducts as they are now.
+            StandIn.PickElements(app.UiDoc, placed.Id);
+            BaseBelviLixAhu selected = BelviLix.Plugins.Revit.BelviLixMgr.SelectBelviLixAhuOrComponent(null, app.UiDoc, "", true, app.CustomerData, false, true).Single();
+            Assert.Contains("(240 l/s)", selected.Validate(app.CustomerData, true).Single());
+
             StandIn.PickElements(app.UiDoc, placed.Id);
             AhuProject project = app.CommandUpdateAhu(null, app.CustomerData, true);
             Assert.Equal(240, project.Ahus.Single().Properties.GetPropertyValue<double>("AirFlowSupply_ls"), 6);

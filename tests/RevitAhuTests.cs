@@ -158,7 +158,8 @@ namespace BelviLix.Tests
             Assert.Same(customerData, ahu.CustomerData);
             Assert.Equal(installed.ID, ahu.ID);
             Assert.Equal(new[] { "S", "E", "O", "W" }, ahu.Connections.Select(c => c.ID));
-            Assert.Equal(250, ahu.ConnectionSystems.SupplyAirSide.SumAirFlowValues());
+            // The stored systems give way to those of the ducts now connected: none.
+            Assert.Equal(0, ahu.ConnectionSystems.SupplyAirSide.SumAirFlowValues());
             Assert.True(ahu.IsCalculated());
             Assert.False(new BelviLixAhu().IsCalculated());
         }

@@ -63,6 +63,21 @@ namespace BelviLix.Plugins.Revit
         /// </summary>
         public static void SetAirFlowsAndPressureDrops(IEnumerable<Duct> ducts, PluginAhu ahu, bool separateInletAndOutlet)
         {
+            AirSides sides = AddConnectionSystems(ducts, ahu, separateInletAndOutlet);
+            ahu.Properties.SetPropertyValue("AirFlowSupply_ls", sides.SupplyAirSide.SumAirFlowValues());
+            ahu.Properties.SetPropertyValue("AirFlowExtract_ls", sides.ExtractAirSide.SumAirFlowValues());
+            ahu.Properties.SetPropertyValue("PressureDropSupply_Pa", sides.SupplyAirSide.GetSupplyPressureDrop());
+            ahu.Properties.SetPropertyValue("PressureDropExtract_Pa", sides.ExtractAirSide.GetExtractPressureDrop());
+            ahu.Properties.SetPropertyValue("PressureDropOutdoor_Pa", sides.SupplyAirSide.GetOutDoorPressureDrop());
+            ahu.Properties.SetPropertyValue("PressureDropExhaust_Pa", sides.ExtractAirSide.GetExhaustPressureDrop());
+        }
+
+        /// <summary>
+        /// Adds the ducts' systems to the unit's connection systems as SetAirFlowsAndPressureDrops
+        /// describes, without touching its properties, and gives them sorted by kind of system.
+        /// </summary>
+        private static AirSides AddConnectionSystems(IEnumerable<Duct> ducts, PluginAhu ahu, bool separateInletAndOutlet)
+        {
             // Sorted per kind of system whichever air side they are stored in, for the properties.
             AirSides sides = separateInletAndOutlet ? ahu.ConnectionSystems : new AirSides();
             foreach (Duct duct in ducts)
@@ -83,20 +98,16 @@ namespace BelviLix.Plugins.Revit
                 }
             }
 
-            ahu.Properties.SetPropertyValue("AirFlowSupply_ls", sides.SupplyAirSide.SumAirFlowValues());
-            ahu.Properties.SetPropertyValue("AirFlowExtract_ls", sides.ExtractAirSide.SumAirFlowValues());
-            ahu.Properties.SetPropertyValue("PressureDropSupply_Pa", sides.SupplyAirSide.GetSupplyPressureDrop());
-            ahu.Properties.SetPropertyValue("PressureDropExtract_Pa", sides.ExtractAirSide.GetExtractPressureDrop());
-            ahu.Properties.SetPropertyValue("PressureDropOutdoor_Pa", sides.SupplyAirSide.GetOutDoorPressureDrop());
-            ahu.Properties.SetPropertyValue("PressureDropExhaust_Pa", sides.ExtractAirSide.GetExhaustPressureDrop());
+            return sides;
         }
 
         /// <summary>
         /// The user selects placed units, several with multiSelect, else one. Each comes back as a
         /// BelviLixAhu read from the XML stored on its instance, with the instance and the customer
         /// data set. A unit is placed as one family instance with its components in it, so a pick is
-        /// always a whole unit, and the connection systems are the ones stored with it. Esc gives
-        /// an empty list.
+        /// always a whole unit. Its connection systems are read again from the ducts now connected
+        /// to the instance, so that they can be checked against what the unit was sized for. Esc
+        /// gives an empty list.
         /// </summary>
         public static List<BaseBelviLixAhu> SelectBelviLixAhuOrComponent(Autodesk.Revit.ApplicationServices.Application app, UIDocument uiDoc, string prompt, bool multiSelect, CustomerData customerData, bool selectComponents, bool separateInletAndOutlet)
         {
@@ -120,9 +131,22 @@ namespace BelviLix.Plugins.Revit
                 ahu.CustomerData = customerData;
                 ahu.Childs.ForEach(child => child.CustomerData = customerData);
                 ahu.Vendor = customerData.Customer;
+                ahu.ConnectionSystems.SupplyAirSide.ClearSystems();
+                ahu.ConnectionSystems.ExtractAirSide.ClearSystems();
+                AddConnectionSystems(GetConnectedDucts(instance), ahu, separateInletAndOutlet);
                 ahus.Add(ahu);
             }
             return ahus;
+        }
+
+        /// <summary>
+        /// The ducts connected to the instance's connectors.
+        /// </summary>
+        internal static List<Duct> GetConnectedDucts(FamilyInstance instance)
+        {
+            return instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
+                .SelectMany(connector => connector.AllRefs.Cast<Connector>())
+                .Select(connected => connected.Owner).OfType<Duct>().Distinct().ToList();
         }
 
         /// <summary>

@@ -219,7 +219,7 @@ namespace BelviLix.Plugins.Revit.AHU
             {
                 ahu.ConnectionSystems.SupplyAirSide.ClearSystems();
                 ahu.ConnectionSystems.ExtractAirSide.ClearSystems();
-                BelviLixMgr.SetAirFlowsAndPressureDrops(GetConnectedDucts(ahu.Instance), ahu, separateInletAndOutlet);
+                BelviLixMgr.SetAirFlowsAndPressureDrops(BelviLixMgr.GetConnectedDucts(ahu.Instance), ahu, separateInletAndOutlet);
                 ahu.CalculateDpMinMaxLimits();
                 project.Ahus.Add(ahu);
             }
@@ -348,16 +348,6 @@ namespace BelviLix.Plugins.Revit.AHU
             AddStatistics(this, Action.Modify, ahu.ProductCode, string.Empty, "Revit", app.VersionNumber, "AHU", string.Empty);
 
             return instance;
-        }
-
-        /// <summary>
-        /// The ducts connected to the instance's connectors.
-        /// </summary>
-        private static List<Duct> GetConnectedDucts(FamilyInstance instance)
-        {
-            return instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>()
-                .SelectMany(connector => connector.AllRefs.Cast<Connector>())
-                .Select(connected => connected.Owner).OfType<Duct>().Distinct().ToList();
         }
 
         /// <summary>
