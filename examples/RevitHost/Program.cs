@@ -18,9 +18,14 @@ namespace RevitHost
     {
         public static int Main(string[] args)
         {
-            if (args.Length < 1 || !File.Exists(args[0]))
+            // A manifest given first, else the first one in the AddIns folder beside the host.
+            string addInsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddIns");
+            string manifest = args.Length > 0 && args[0].EndsWith(".addin", StringComparison.OrdinalIgnoreCase) ? args[0] :
+                Directory.Exists(addInsFolder) ? Directory.GetFiles(addInsFolder, "*.addin").FirstOrDefault() : null;
+            string commandName = args.Skip(args.Length > 0 && args[0] == manifest ? 1 : 0).FirstOrDefault();
+            if (manifest == null || !File.Exists(manifest))
             {
-                Console.WriteLine("Usage: RevitHost <add-in manifest (.addin)> [<command class name, e.g. Insert>]");
+                Console.WriteLine("Usage: RevitHost [<add-in manifest (.addin)>] [<command class name, e.g. Insert>]");
                 return 2;
             }
             // The add-in builds Windows paths ("<temp>\<app>\<session>\...") and clears the folder
@@ -31,13 +36,13 @@ namespace RevitHost
                 return 2;
             }
 
-            string manifestFolder = Path.GetDirectoryName(Path.GetFullPath(args[0]));
-            XElement[] addIns = XDocument.Load(args[0]).Root.Elements("AddIn").ToArray();
+            string manifestFolder = Path.GetDirectoryName(Path.GetFullPath(manifest));
+            XElement[] addIns = XDocument.Load(manifest).Root.Elements("AddIn").ToArray();
             XElement applicationAddIn = addIns.FirstOrDefault(a => (string)a.Attribute("Type") == "Application");
-            XElement commandAddIn = args.Length > 1 ? addIns.FirstOrDefault(a => (string)a.Attribute("Type") == "Command" && ((string)a.Element("FullClassName")).Split('.').Last() == args[1]) : null;
-            if (applicationAddIn == null || (args.Length > 1 && commandAddIn == null))
+            XElement commandAddIn = commandName != null ? addIns.FirstOrDefault(a => (string)a.Attribute("Type") == "Command" && ((string)a.Element("FullClassName")).Split('.').Last() == commandName) : null;
+            if (applicationAddIn == null || (commandName != null && commandAddIn == null))
             {
-                Console.WriteLine("The manifest names no application" + (args.Length > 1 ? " or no command \"" + args[1] + "\"" : "") + ". Commands: " +
+                Console.WriteLine("The manifest names no application" + (commandName != null ? " or no command \"" + commandName + "\"" : "") + ". Commands: " +
                     string.Join(", ", addIns.Where(a => (string)a.Attribute("Type") == "Command").Select(a => ((string)a.Element("FullClassName")).Split('.').Last())));
                 return 2;
             }
@@ -77,11 +82,11 @@ namespace RevitHost
                 Result result = Run("Create " + (string)commandAddIn.Element("FullClassName"), () => Create(commandAddIn, manifestFolder, session, out command));
                 if (result == Result.Succeeded)
                 {
-                    result = Run(args[1], () => command.Execute(StandIn.CreateCommandData(uiApplication), ref message, new ElementSet()));
+                    result = Run(commandName, () => command.Execute(StandIn.CreateCommandData(uiApplication), ref message, new ElementSet()));
                 }
                 if (!string.IsNullOrEmpty(message))
                 {
-                    Console.WriteLine(args[1] + " message: " + message);
+                    Console.WriteLine(commandName + " message: " + message);
                 }
                 exitCode = result == Result.Succeeded ? exitCode : 1;
             }
