@@ -18,7 +18,8 @@ namespace BelviLix.Tests
     {
         // A unit with a round supply duct connection at its far end and a plugged exhaust one.
         private const string UnitXml = "<Project><ID>P1</ID><Ahu><ID>A1</ID><Name>Unit</Name><ParentID>P1</ParentID>" +
-            "<prop id=\"AirFlowSupply_ls\" v=\"200\" visibility=\"true\" /><DxfFileName>unit.dxf</DxfFileName>" +
+            "<prop id=\"AirFlowSupply_ls\" v=\"200\" visibility=\"true\" /><prop id=\"Fan\" v=\"1\" visibility=\"false\" /><DxfFileName>unit.dxf</DxfFileName>" +
+            "<Document d=\"Data sheet\" documenttype=\"pdf\">JVBERi0=</Document>" +
             "<Connection id=\"1\" type=\"duct\" systemType=\"EWA_SUBSYSTEMTYPE_SUPPLY\" x=\"2000\" y=\"300\" z=\"300\" dx=\"1\" diameter=\"315\" />" +
             "<Connection id=\"2\" type=\"duct\" systemType=\"EWA_SUBSYSTEMTYPE_EXHAUST\" plug=\"true\" dx=\"-1\" diameter=\"315\" /></Ahu></Project>";
 
@@ -78,6 +79,18 @@ namespace BelviLix.Tests
             Assert.Equal("200", instance.LookupParameter("AirFlowSupply_ls").AsString());
             Assert.Contains("<ID>A1</ID>", instance.LookupParameter(BaseBelviLixAhu.XmlParameterName).AsString());
             Assert.Single(instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>());
+            app.CustomerData.ApplicationTempFilesClear();
+        }
+
+        [Fact]
+        public void ViewListsThePlacedUnitsVisiblePropertiesAndDocuments()
+        {
+            App app = Start();
+            FamilyInstance placed = Import(app);
+            StandIn.PickElements(app.UiDoc, placed.Id);
+            BaseBelviLixAhu ahu = BelviLix.Plugins.Revit.BelviLixMgr.SelectBelviLixAhuOrComponent(null, app.UiDoc, "", false, app.CustomerData, false, false).Single();
+
+            Assert.Equal(new[] { "AirFlowSupply_ls", "Data sheet" }, app.GetAhuViewItems(ahu).Select(item => item is DocumentProperty ? item.Description : item.ID));
             app.CustomerData.ApplicationTempFilesClear();
         }
 

@@ -68,6 +68,7 @@ namespace BelviLix.Plugins.Revit.AHU
             DxfFileName = source.DxfFileName;
             Connections = source.Connections;
             Childs = source.Childs;
+            Documents = source.Documents;
             CopyConnectionSystems(source);
         }
 

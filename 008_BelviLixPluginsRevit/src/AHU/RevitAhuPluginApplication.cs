@@ -300,12 +300,13 @@ namespace BelviLix.Plugins.Revit.AHU
         }
 
         /// <summary>
-        /// What the unit view lists: the unit's visible properties, then its web page (Url) as a
-        /// document when it has one.
+        /// What the unit view lists: the unit's visible properties, its documents, then its web page
+        /// (Url) as a document when it has one.
         /// </summary>
         public List<ModelProperty> GetAhuViewItems(PluginAhu ahu)
         {
             List<ModelProperty> items = ahu.Properties.Where(p => ahu.Properties.GetVisibility(p.ID)).ToList();
+            items.AddRange(ahu.Documents);
             if (!string.IsNullOrEmpty(ahu.Url))
             {
                 items.Add(new DocumentProperty("Product page", DocumentProperty.URL, ahu.Url));

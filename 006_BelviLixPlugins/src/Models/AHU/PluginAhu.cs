@@ -68,6 +68,14 @@ namespace BelviLix.Plugins.Models.AHU
         public List<AhuComponent> Childs { get; set; }
 
         /// <summary>
+        /// The unit's documents (data sheets, certificates, links), written as repeated "Document"
+        /// elements.
+        /// </summary>
+        [DataMember(Name = "Document")]
+        [XmlElement("Document")]
+        public DocumentProperties Documents { get; set; }
+
+        /// <summary>
         /// The air systems connected to the unit: supply and outdoor systems on the supply side,
         /// extract and exhaust systems on the extract side.
         /// </summary>
@@ -252,6 +260,7 @@ namespace BelviLix.Plugins.Models.AHU
             DxfFileName = string.Empty;
             Connections = new List<AhuConnection>();
             Childs = new List<AhuComponent>();
+            Documents = new DocumentProperties();
             ConnectionSystems = new AirSides();
         }
     }
