@@ -23,17 +23,6 @@ namespace BelviLix.Plugins.Revit.AHU
     /// </summary>
     public abstract class RevitAhuPluginApplication : AhuPluginApplication
     {
-        /// <summary>
-        /// The air sides of a unit by the names its messages use.
-        /// </summary>
-        private static readonly Dictionary<string, MagiDefines.EWA_SystemType> AirSideTypes = new Dictionary<string, MagiDefines.EWA_SystemType>
-        {
-            { "supply", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_SUPPLY },
-            { "extract", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_EXTRACT },
-            { "outdoor", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_OUTDOOR },
-            { "exhaust", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_EXHAUST }
-        };
-
         protected Autodesk.Revit.ApplicationServices.Application app = null;
         protected UIDocument uiDoc = null;
 
@@ -265,14 +254,13 @@ namespace BelviLix.Plugins.Revit.AHU
             List<string> errors = new List<string>();
             foreach (PluginAhu ahu in project.Ahus)
             {
-                List<SystemData> systems = new[] { ahu.ConnectionSystems.SupplyAirSide, ahu.ConnectionSystems.ExtractAirSide }.SelectMany(side => side.SystemsIn.Concat(side.SystemsOut)).ToList();
-                foreach (KeyValuePair<string, MagiDefines.EWA_SystemType> side in AirSideTypes)
+                foreach (KeyValuePair<string, MagiDefines.EWA_SystemType> side in PluginAhu.AirSideTypes)
                 {
                     int ductCount = ahu.Connections.Count(c => c.SystemType == side.Value && c.ConnectionType.ToLower() == "duct" && !c.IsPlug());
-                    int systemCount = systems.Count(s => s.SystemType == side.Value);
+                    int systemCount = ahu.GetConnectionSystems(side.Value).Count();
                     if (systemCount > ductCount)
                     {
-                        errors.Add(string.Format("Unit {0} has {1} {2} duct connection(s) for {3} {2} system(s).", ahu.Name, ductCount, side.Key, systemCount));
+                        errors.Add(string.Format("Unit {0} has {1} {2} duct connection(s) for {3} {2} system(s).", ahu.Name, ductCount, side.Key.ToLower(), systemCount));
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace BelviLix.Plugins.Models.AHU
         /// <summary>
         /// The air sides of a unit, with the names its properties use.
         /// </summary>
-        private static readonly Dictionary<string, MagiDefines.EWA_SystemType> AirSideTypes = new Dictionary<string, MagiDefines.EWA_SystemType>
+        public static readonly Dictionary<string, MagiDefines.EWA_SystemType> AirSideTypes = new Dictionary<string, MagiDefines.EWA_SystemType>
         {
             { "Supply", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_SUPPLY },
             { "Extract", MagiDefines.EWA_SystemType.EWA_SUBSYSTEMTYPE_EXTRACT },
@@ -142,7 +142,7 @@ namespace BelviLix.Plugins.Models.AHU
         {
             foreach (KeyValuePair<string, MagiDefines.EWA_SystemType> side in AirSideTypes)
             {
-                List<double> drops = AllSystems(ConnectionSystems).Where(s => s.SystemType == side.Value).Select(s => Math.Abs(s.PressureDrop_pa)).ToList();
+                List<double> drops = GetConnectionSystems(side.Value).Select(s => Math.Abs(s.PressureDrop_pa)).ToList();
                 if (drops.Count > 0)
                 {
                     Properties.SetPropertyValue("PressureDrop" + side.Key + "Min_Pa", drops.Min());
@@ -164,7 +164,7 @@ namespace BelviLix.Plugins.Models.AHU
             foreach (string side in new[] { "Supply", "Extract" })
             {
                 string flowId = "AirFlow" + side + "_ls";
-                List<SystemData> systems = AllSystems(ConnectionSystems).Where(s => s.SystemType == AirSideTypes[side]).ToList();
+                List<SystemData> systems = GetConnectionSystems(AirSideTypes[side]).ToList();
                 if (systems.Count > 0 && Properties.HasProperty(flowId))
                 {
                     double sized = Properties.GetPropertyValue<double>(flowId);
@@ -191,6 +191,14 @@ namespace BelviLix.Plugins.Models.AHU
                 }
             }
             return warnings;
+        }
+
+        /// <summary>
+        /// The unit's connection systems of one system type, whichever air side holds them.
+        /// </summary>
+        public IEnumerable<SystemData> GetConnectionSystems(MagiDefines.EWA_SystemType systemType)
+        {
+            return AllSystems(ConnectionSystems).Where(s => s.SystemType == systemType);
         }
 
         public IEnumerable<AhuConnection> GetSupplyAndOutdoorConnections()
