@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.UI;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.Revit.SyviRia;
+using Microsoft.Win32;
 using RevitStandIn;
 using Xunit;
 using SystemType = MagiDefines.EWA_SystemType;
@@ -47,6 +49,29 @@ namespace BelviLix.Tests
             ahu.Connections.Add(Duct(SystemType.EWA_SUBSYSTEMTYPE_EXTRACT));
             Assert.True(plugin.ValidateAhu(project, plugin.CustomerData));
             Assert.Single(plugin.Shown);
+        }
+
+        [Fact]
+        public void StartUpTakesEnglishWhenTheLanguageKeyHasNoValue()
+        {
+            // The key exists, as another component may leave it, but holds no language code.
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SyviRia\BelviLix plugin\mcrev"))
+            {
+                key.DeleteValue("LanguageCode", false);
+            }
+            try
+            {
+                new PluginForRevit().OnStartup(StandIn.CreateUIControlledApplication(StandIn.CreateApplication()));
+            }
+            catch (FileNotFoundException)
+            {
+                // The ribbon buttons need WPF, which Mono lacks; the language is saved before them.
+            }
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\SyviRia\BelviLix plugin\mcrev"))
+            {
+                Assert.Equal("en", key.GetValue("LanguageCode"));
+            }
         }
 
         [Fact]

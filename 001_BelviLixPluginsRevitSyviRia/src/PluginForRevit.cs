@@ -444,8 +444,8 @@ namespace BelviLix.Plugins.Revit.SyviRia
                 langKey = Registry.CurrentUser.OpenSubKey(GetRegistryKey(), true);
             }
 
-            resultCultureCode = langKey?.GetValue("LanguageCode").ToString() ?? resultCultureCode; //get value
-            Registry.CurrentUser.Close(); //close the key
+            resultCultureCode = langKey?.GetValue("LanguageCode")?.ToString() ?? resultCultureCode; //get value
+            langKey?.Close(); //close the key
 
             return resultCultureCode;
         }
@@ -484,7 +484,7 @@ namespace BelviLix.Plugins.Revit.SyviRia
                 return;
             }
             langKey.SetValue("LanguageCode", cultureCode); //set value
-            Registry.CurrentUser.Close(); //close the key
+            langKey.Close(); //close the key
         }
 
         private string GetRegistryKey()
