@@ -13,8 +13,8 @@ namespace BelviLix.Tests
     public class ConnectionModuleTests
     {
         // Runs the module with the sizing tool's stand-in (BelviLixWebUi.exe in the test folder) for
-        // a unit with the given supply flow, in its own temp folder and session.
-        private static AhuProject Open(string airFlowSupply, ConnectionMode mode, out bool? retVal, out CustomerData customerData)
+        // a unit with the given supply flow (or no unit), in its own temp folder and session.
+        private static AhuProject Open(string airFlowSupply, ConnectionMode mode, out bool? retVal, out CustomerData customerData, bool withUnit = true)
         {
             customerData = CustomerData.CreateCustomerData("SyviRia", "BelviLixTests " + Guid.NewGuid().ToString("N"), "k", "d", "m.cuix");
             customerData.SessionGuid = Guid.NewGuid();
@@ -28,7 +28,10 @@ namespace BelviLix.Tests
             ahu.Properties.SetPropertyValue("PressureDropSupply_Pa", "120");
             ahu.ConnectionSystems.AddSystem("S1", SystemType.EWA_SUBSYSTEMTYPE_SUPPLY, 250, 150);
             AhuProject projectIn = new AhuProject();
-            projectIn.Ahus.Add(ahu);
+            if (withUnit)
+            {
+                projectIn.Ahus.Add(ahu);
+            }
             return new SyviRiaWebConnectionModule("SyviRia", AhuProject.GetKnownTypes()).OpenDimensioningSoftware(projectIn, customerData, mode, out retVal, "", "", true, ".xml");
         }
 
@@ -72,6 +75,11 @@ namespace BelviLix.Tests
         {
             // Without flows the tool writes nothing and exits with 2.
             Assert.Null(Open("0", ConnectionMode.Insert, out bool? retVal, out CustomerData customerData));
+            Assert.False(retVal);
+            customerData.ApplicationTempFilesClear();
+
+            // An update of a project without units opens no unit: the tool gets no flows either.
+            Assert.Null(Open("250", ConnectionMode.UpdateProject, out retVal, out customerData, false));
             Assert.False(retVal);
             customerData.ApplicationTempFilesClear();
         }

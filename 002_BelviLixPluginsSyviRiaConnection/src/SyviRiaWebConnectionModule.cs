@@ -91,7 +91,7 @@ namespace BelviLix.Plugins.SyviRia.ConnectionModule
             }
             else if (mode == ConnectionMode.UpdateProject)
             {
-                if (projectIn?.Ahus != null)
+                if (projectIn?.Ahus != null && projectIn.Ahus.Count > 0)
                 {
                     // An update opens the first input AHU's project and unit.
                     webApplication.ProjectID = projectIn.Ahus[0].ParentID;
@@ -200,6 +200,10 @@ namespace BelviLix.Plugins.SyviRia.ConnectionModule
 
             //Parse results
             var projectOut = AhuProject.DeserializeAhusAndComponents(webApplication.DownloadingResults, knownTypes);
+            if (projectOut == null || projectOut.Ahus.Count == 0)
+            {
+                return null;
+            }
             // Drawing names are made relative to the session folder, so "a.dxf" becomes
             // "<guid>\a.dxf". Empty names stay empty.
             var newPath = customerData.SessionGuid.ToString() + "\\";
