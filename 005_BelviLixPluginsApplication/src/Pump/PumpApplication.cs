@@ -99,8 +99,9 @@ namespace BelviLix.Plugins.Application.Pump
                     this.AddStatistics(this, BelviLixPluginStatistics.Action.Insert, pump.GetProductCodeAll(), result2, this.GetPlatformName(), this.GetPlatformVersion(), pump.StatisticsProductClass(), pump.StatisticsCustomClass());
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show("Insert product failed. " + ex.Message, CustomerData.ManufacturerName + " " + CustomerData.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -292,11 +292,11 @@ namespace BelviLix.Plugins.Application.Ventilation
             {
                 try
                 {
-                    // On platforms other than "MCACA", every returned space takes the level of the
-                    // first input space.
+                    // On platforms other than "MCACA", each returned space takes the level of the
+                    // input space with the same Id.
                     if (platformId != "MCACA")
                     {
-                        space.Level = SpaceProjectIn.SpaceList[0].Level;
+                        space.Level = SpaceProjectIn.SpaceList.Find(room => room.Id == space.Id).Level;
                     }
 
                 }
