@@ -199,6 +199,7 @@ namespace BelviLix.Plugins.Application.Ventilation
             using (FileStream file = new FileStream(pngFilePath, FileMode.Open, FileAccess.Read))
             {
                 file.CopyTo(stream);
+                stream.Position = 0;
 
                 BitmapImage iSource = new BitmapImage();
                 iSource.BeginInit();

@@ -70,7 +70,7 @@ namespace BelviLix.Plugins.Application.Ventilation
 
             // The value is parsed with the current culture, so the decimal separator the user
             // types depends on the system settings.
-            if (double.TryParse(AirFlowTextBox.Text, out var airflow))
+            if (decimal.TryParse(AirFlowTextBox.Text, out var airflow))
             {
                 if (airflow > 0)
                 {
@@ -85,7 +85,7 @@ namespace BelviLix.Plugins.Application.Ventilation
         {
             OffsetOk = false;
 
-            if (double.TryParse(OffsetTextBox.Text, out var offset))
+            if (decimal.TryParse(OffsetTextBox.Text, out var offset))
             {
                 // Offset may be zero, which is also the default text. Airflow must be strictly
                 // positive.

@@ -6,6 +6,7 @@ using BelviLix.Plugins.Converters;
 using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Pump;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
@@ -47,6 +48,7 @@ namespace BelviLix.Plugins.Application.Views
                 || ViewModel.PumpPipeworkData == null)
             {
                 Close();
+                return;
             }
 
             PlatformSettings = ViewModel.PlatformSettings;
@@ -72,6 +74,8 @@ namespace BelviLix.Plugins.Application.Views
             // Set data to grid
             SetDataForInputGrid();
         }
+
+        private readonly HashSet<object> invalidTextBoxes = new HashSet<object>();
 
         public PlatformSettings PlatformSettings { get; set; }
 
@@ -676,52 +680,58 @@ namespace BelviLix.Plugins.Application.Views
         #region Values changed
         private void HeatingAndCoolingFlowTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            // OK is enabled or disabled by the box that changed last, not by all of the boxes
-            // together. Editing a different box to a valid number re-enables OK.
-            SetOkButtonState(float.TryParse(HeatingAndCoolingFlowTextBox.Text, out float flow));
+            // The text is checked with the invariant parse that OkButtonClick uses, and OK stays
+            // disabled while any edited box holds an invalid number.
+            SetOkButtonState(sender, float.TryParse(HeatingAndCoolingFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float flow));
         }
 
         private void HeatingAndCoolingPressureTextBoxChanged(object sender, TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HeatingAndCoolingPressureTextBox.Text, out float pressure));
+            SetOkButtonState(sender, float.TryParse(HeatingAndCoolingPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float pressure));
         }
 
         private void DomesticWaterFlowTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(DomesticWaterFlowTextBox.Text, out float flow));
+            SetOkButtonState(sender, float.TryParse(DomesticWaterFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float flow));
         }
 
         private void DomesticWaterPressureTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(DomesticWaterPressureTextBox.Text, out float pressure));
+            SetOkButtonState(sender, float.TryParse(DomesticWaterPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float pressure));
         }
 
         private void HotWaterCirculationFlowTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HotWaterCirculationFlowTextBox.Text, out float flow));
+            SetOkButtonState(sender, float.TryParse(HotWaterCirculationFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float flow));
         }
 
         private void HotWaterCirculationPressureTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(HotWaterCirculationPressureTextBox.Text, out float pressure));
+            SetOkButtonState(sender, float.TryParse(HotWaterCirculationPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float pressure));
         }
 
         private void SprinklerFlowTextBoxCHanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(SprinklerFlowTextBox.Text, out float flow));
+            SetOkButtonState(sender, float.TryParse(SprinklerFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float flow));
         }
 
         private void SprinklerPressureTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            SetOkButtonState(float.TryParse(SprinklerPressureTextBox.Text, out float pressure));
+            SetOkButtonState(sender, float.TryParse(SprinklerPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float pressure));
         }
 
         /// <summary>
         /// This is the single place the OK button's enabled state is changed after load.
         /// </summary>
-        private void SetOkButtonState(bool isEnabled)
+        private void SetOkButtonState(object textBox, bool isValid)
         {
-            OkButton.IsEnabled = isEnabled;
+            invalidTextBoxes.Remove(textBox);
+            if (!isValid)
+            {
+                invalidTextBoxes.Add(textBox);
+            }
+
+            OkButton.IsEnabled = invalidTextBoxes.Count == 0;
         }
         #endregion
     }
