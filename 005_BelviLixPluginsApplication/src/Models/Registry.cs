@@ -35,9 +35,8 @@ namespace BelviLix.Plugins.Application.Models
             }
             catch(Exception ex)
             {
-                // Needs a running WPF application with a main window; otherwise building the
-                // dialog call itself can throw out of the catch block.
-                System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ex.Message, "Windows registry handling error",
+                // Without a running WPF application the dialog has no owner window.
+                System.Windows.MessageBox.Show(System.Windows.Application.Current?.MainWindow, ex.Message, "Windows registry handling error",
                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return false;
             }
@@ -62,7 +61,7 @@ namespace BelviLix.Plugins.Application.Models
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, ex.Message, "Windows registry handling error",
+                System.Windows.MessageBox.Show(System.Windows.Application.Current?.MainWindow, ex.Message, "Windows registry handling error",
                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return false;
             }

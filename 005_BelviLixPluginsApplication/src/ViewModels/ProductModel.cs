@@ -179,9 +179,8 @@ namespace BelviLix.Plugins.Application.ViewModels
         }
 
         /// <summary>
-        /// An instance position is read in raw Z units, but a written value is divided by 1000
-        /// before it is stored; a write of 2500 stores Z as 2.5. The variant Offset is stored
-        /// unchanged.
+        /// An instance position is read and written as its Z value, in the same units as the
+        /// variant Offset.
         /// </summary>
         public float HeightLevel
         {
@@ -200,7 +199,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                 {
                     // X and Y are copied from the current position so that only the height
                     // changes.
-                    Instance.Position = new System.Windows.Media.Media3D.Point3D(Instance.Position.X, Instance.Position.Y, (double)(value / 1000));
+                    Instance.Position = new System.Windows.Media.Media3D.Point3D(Instance.Position.X, Instance.Position.Y, (double)value);
                 }
                 else
                 {
