@@ -77,6 +77,15 @@ namespace BelviLix.Tests
         }
 
         [Fact]
+        public void TryDeserializeGivesFalseForMalformedXmlOrABodyThatDoesNotFit()
+        {
+            AhuProject project;
+            Assert.False(XmlSerializeUtils.TryDeserialize(ProjectXml.Substring(0, 40), AhuProject.GetKnownTypes().ToArray(), out project));
+            Assert.False(XmlSerializeUtils.TryDeserialize(ProjectXml.Replace("<Weight>850", "<Weight>heavy"), AhuProject.GetKnownTypes().ToArray(), out project));
+            Assert.Null(project);
+        }
+
+        [Fact]
         public void UnitsTakeTheConnectionSystemsOfTheEarlierProjectsFirstUnit()
         {
             AhuProject projectIn = new AhuProject();

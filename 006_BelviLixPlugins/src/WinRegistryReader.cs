@@ -13,7 +13,7 @@ namespace BelviLix.Plugins
         public static string GetPluginGuid(string registrySubKey, string registryValue)
         {
             string regPath = @"SOFTWARE\Welvidor Oy\" + registrySubKey;
-            var regKey = Registry.LocalMachine.OpenSubKey(regPath);
+            using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
             if (regKey != null)
             {
                 string guid = (string)regKey.GetValue(registryValue);
@@ -31,7 +31,7 @@ namespace BelviLix.Plugins
             try
             {
                 string regPath = @"SOFTWARE\Welvidor Oy\Plugin Manager";
-                RegistryKey regKeys = Registry.LocalMachine.OpenSubKey(regPath);
+                using RegistryKey regKeys = Registry.LocalMachine.OpenSubKey(regPath);
 
                 if (regKeys != null)
                 {
@@ -55,16 +55,16 @@ namespace BelviLix.Plugins
         public static string GetPluginGuid(string pluginsRegistrySubKey)
         {
             var appPath = @"Software\Autodesk\AutoCAD";
-            var appKey = Registry.CurrentUser.OpenSubKey(appPath);
+            using var appKey = Registry.CurrentUser.OpenSubKey(appPath);
             if (appKey != null)
             {
                 string value1 = (string)appKey.GetValue("CurVer");
-                var curVerKey = appKey.OpenSubKey(value1);
+                using var curVerKey = appKey.OpenSubKey(value1);
                 if (curVerKey != null)
                 {
                     string value2 = (string)curVerKey.GetValue("CurVer");
                     var regPath = appPath + @"\" + value1 + @"\" + value2 + @"\Applications\" + pluginsRegistrySubKey;
-                    var regKey = Registry.LocalMachine.OpenSubKey(regPath);
+                    using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
                     if (regKey != null)
                     {
                         string guig = (string)regKey.GetValue("CurrentGuid");
@@ -83,10 +83,10 @@ namespace BelviLix.Plugins
 
             // Path.Combine only joins the two parts with a backslash here.
             string regPath = System.IO.Path.Combine(@"SOFTWARE\Welvidor Oy\Plugins", regSubPath);
-            var regKey = Registry.LocalMachine.OpenSubKey(regPath);
+            using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
             if (regKey != null)
             {
-                var regMCCADKey = regKey.OpenSubKey(pluginsRegistrySubKey);
+                using var regMCCADKey = regKey.OpenSubKey(pluginsRegistrySubKey);
                 if (regMCCADKey != null)
                 {
                     string guid = (string)regMCCADKey.GetValue("CurrentGuid");
@@ -114,7 +114,7 @@ namespace BelviLix.Plugins
             {
                 // Default, nothing defined or readong from reg. failed (except)
                 string regPath = @"SOFTWARE\"+ manufacturerName + @"\" + moduleName;
-                var regKey = Registry.LocalMachine.OpenSubKey(regPath);
+                using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
                 if (regKey == null)
                     return 1;
 

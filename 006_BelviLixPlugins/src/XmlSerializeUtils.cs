@@ -46,11 +46,13 @@ namespace BelviLix.Plugins
             T ret = default(T);
             // FileShare.ReadWrite lets the file be read while another process still has it open
             // for writing.
-            FileStream fs = new FileStream(file_name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            XmlSerializer ser = extra_types != null ? new XmlSerializer(typeof(T), extra_types) : new XmlSerializer(typeof(T));
+            using (FileStream fs = new FileStream(file_name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                XmlSerializer ser = extra_types != null ? new XmlSerializer(typeof(T), extra_types) : new XmlSerializer(typeof(T));
 
-            ret = (T)ser.Deserialize(fs);
-            fs.Close();
+                ret = (T)ser.Deserialize(fs);
+                fs.Close();
+            }
 
             return ret;
         }
@@ -78,14 +80,22 @@ namespace BelviLix.Plugins
             obj = null;
             XmlSerializer ser = extra_types != null ? new XmlSerializer(typeof(T), extra_types) : new XmlSerializer(typeof(T));
             // CanDeserialize only checks that the root element's name and namespace fit T. The
-            // body is read by Deserialize itself.
-            using (XmlReader reader = XmlReader.Create(new StringReader(xmlContent)))
+            // body is read by Deserialize itself. Malformed XML or a body that does not fit T
+            // gives false.
+            try
             {
-                var ret = ser.CanDeserialize(reader);
-                if (ret)
-                    obj = ser.Deserialize(reader) as T;
+                using (XmlReader reader = XmlReader.Create(new StringReader(xmlContent)))
+                {
+                    var ret = ser.CanDeserialize(reader);
+                    if (ret)
+                        obj = ser.Deserialize(reader) as T;
 
-                return ret;
+                    return ret;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
@@ -100,6 +110,9 @@ namespace BelviLix.Plugins
             if ((xmlElement_.Length < 1) || (xmlData_.Length < (2 * xmlElement_.Length)))
                 if (!xmlElement_.StartsWith("<") && !xmlElement_.EndsWith(">"))
                     return string.Empty;
+
+            if (xmlData_.IndexOf(xmlElement_) < 0)
+                return string.Empty;
 
             string suffix = string.Empty;
             int index_of_startTag = xmlData_.IndexOf(xmlElement_) + xmlElement_.Length;

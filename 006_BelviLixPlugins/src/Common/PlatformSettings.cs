@@ -109,12 +109,12 @@ namespace BelviLix.Plugins.Common
             return LiquidFlowUnit != null;
         }
 
-        public bool ShouldSerializePressureUnit()
+        public bool ShouldSerializeLiquidPressureUnit()
         {
             return LiquidPressureUnit != null;
         }
 
-        public bool ShouldSerializeTemperatureUnit()
+        public bool ShouldSerializeLiquidTemperatureUnit()
         {
             return LiquidTemperatureUnit != null;
         }

@@ -136,14 +136,11 @@ namespace BelviLix.Plugins.Schemas
         /// <param name="e"></param>
         private void ValidationEventHandler(object sender, ValidationEventArgs e)
         {
-            // Parses string "Error"
-            var error = XmlSeverityType.Warning;
-            if (Enum.TryParse<XmlSeverityType>("Error", out error))
+            // Only errors fail validation; warnings, such as an element no schema covers, pass.
+            var error = e.Severity;
+            if(error == XmlSeverityType.Error)
             {
-                if(error == XmlSeverityType.Error)
-                {
-                    throw new XmlSchemaValidationException(e.Message);
-                }
+                throw new XmlSchemaValidationException(e.Message);
             }
         }
 

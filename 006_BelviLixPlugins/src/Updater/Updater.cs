@@ -79,15 +79,18 @@ namespace BelviLix.Plugins.Updater
                 p = Process.Start(executable, " " + QuoteArgument(platform) + " " + QuoteArgument(PluginName) + " " + QuoteArgument(pluginGuid) + " \"" + string.Empty + "\" \"" + string.Empty +  "\" \"yes\"");
             }
 
-            // Blocks the calling thread, polling every 500 ms, until the updater exits.
-            while (!p.HasExited)
+            using (p)
             {
-                System.Threading.Thread.Sleep(500);
+                // Blocks the calling thread, polling every 500 ms, until the updater exits.
+                while (!p.HasExited)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+                // Set only after a run has finished, so a failed precondition leaves it false and a
+                // later call can try again.
+                updatesChecked = true;
+                return p.ExitCode;
             }
-            // Set only after a run has finished, so a failed precondition leaves it false and a
-            // later call can try again.
-            updatesChecked = true;
-            return p.ExitCode;
         }
 
         /// <summary>
