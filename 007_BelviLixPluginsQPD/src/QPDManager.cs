@@ -246,77 +246,83 @@ namespace BelviLix.Plugins.QPD
                 lock (ThreadLock)
                 {
                     LockDatabaseForRead(ref qpdSourceFile);
-                    foreach (var module in hood.HoodModules)
+                    try
                     {
-                        FetchDatabaseRecord(ref qpdSourceFile, new List<string>(new[] { module.ProductId, string.Empty }), 5264463u);
-                        string hoodDevices = GetDbStringAttribute(qpdSourceFile, 1531);
+                        foreach (var module in hood.HoodModules)
+                        {
+                            FetchDatabaseRecord(ref qpdSourceFile, new List<string>(new[] { module.ProductId, string.Empty }), 5264463u);
+                            string hoodDevices = GetDbStringAttribute(qpdSourceFile, 1531);
 
-                        // Attribute 1549 is preferred. 1525 is read only when 1549 is missing or
-                        // empty, and that fallback read throws if 1525 is also absent.
-                        short modelAttributeId = 1549;
-                        string modelId = GetDbStringAttributeSilent(qpdSourceFile, modelAttributeId);
-                        if (string.IsNullOrEmpty(modelId))
-                        {
-                            modelAttributeId = 1525;
-                            modelId = GetDbStringAttribute(qpdSourceFile, modelAttributeId);
-                        }
-
-                        // Picks the first separator whose type is not "FS". First throws if every
-                        // separator is "FS", and the outer catch then wraps that as a database
-                        // handling error.
-                        HoodSeparator separator = module.HoodSeparators.First(delegate(HoodSeparator mySeparator)
-                        {
-                            return mySeparator.SeparatorType != "FS";
-                        });
-                        string extractFamilyId = ParseExtractDeviceId(separator.SeparatorType, hoodDevices);
-                        // The new extract id is the parsed family id followed by the module's
-                        // extract and extension suffixes. That concatenation is what the copied
-                        // record is renamed to.
-                        module.ExtractDeviceId = extractFamilyId + module.DbIdExtract + module.DbIdExtension;
-                        string supplyFamilyId = string.Empty;
-                        string supplyModelId = string.Empty;
-                        string supplyFamilyIdWOHgt = string.Empty;
-                        short modelIDAttrId = 1534;
-                        if (module.HasSupplyDevice)
-                        {
-                            supplyModelId = GetDbStringAttributeSilent(qpdSourceFile, modelIDAttrId);
-                            if (string.IsNullOrEmpty(supplyModelId))
+                            // Attribute 1549 is preferred. 1525 is read only when 1549 is missing or
+                            // empty, and that fallback read throws if 1525 is also absent.
+                            short modelAttributeId = 1549;
+                            string modelId = GetDbStringAttributeSilent(qpdSourceFile, modelAttributeId);
+                            if (string.IsNullOrEmpty(modelId))
                             {
-                                modelIDAttrId = 1533;
-                                supplyModelId = GetDbStringAttribute(qpdSourceFile, modelIDAttrId);
+                                modelAttributeId = 1525;
+                                modelId = GetDbStringAttribute(qpdSourceFile, modelAttributeId);
                             }
-                            // The height is substituted into the supply id template. The returned
-                            // id keeps the height, while the out value drops it.
-                            supplyFamilyId = ParseSupplyDeviceId(module.Height.ToString(), hoodDevices, out supplyFamilyIdWOHgt);
-                            module.SupplyDeviceId = supplyFamilyId + module.DbIdSupply + module.DbIdExtension;
-                        }
 
-                        short extractSizingMode;
-                        // Copy first, then modify: the Modify methods fetch the record from the
-                        // temporary database under the new id assigned here.
-                        CopyExtractDeviceRecord(extractFamilyId, out extractSizingMode, module.ExtractDeviceId);
-                        module.ExtractDeviceSizingMode = extractSizingMode;
-                        hood.ExtractModelStream = CreateModelRecord(modelId);
-                        if (module.HasSupplyDevice)
-                        {
-                            short supplySizingMode;
-                            CopySupplyDeviceRecords(supplyFamilyId, supplyFamilyIdWOHgt, out supplySizingMode, module.SupplyDeviceId);
-                            module.SupplyDeviceSizingMode = supplySizingMode;
-                            hood.SupplyModelStream = CreateModelRecord(supplyModelId);
-                        }
-                        ModifyExtractDeviceRecord(module.ExtractDeviceId, separator.Number, modelAttributeId, modelId,
-                            module.QModelParameters, module.ExtractConnSize);
-                        if (module.HasSupplyDevice)
-                        {
-                            // The supply model id was read from 1534, or from 1533 as a fallback.
-                            // It is written back under 1549 or 1525 to mirror which attribute
-                            // supplied it.
-                            ModifySupplyDeviceRecord(supplyFamilyIdWOHgt, module.SupplyDeviceId, module.Width,
-                                modelIDAttrId == 1534 ? (short)1549 : (short)1525,
-                                supplyModelId, module.QModelParameters, module.SupplyConnSize);
+                            // Picks the first separator whose type is not "FS". First throws if every
+                            // separator is "FS", and the outer catch then wraps that as a database
+                            // handling error.
+                            HoodSeparator separator = module.HoodSeparators.First(delegate(HoodSeparator mySeparator)
+                            {
+                                return mySeparator.SeparatorType != "FS";
+                            });
+                            string extractFamilyId = ParseExtractDeviceId(separator.SeparatorType, hoodDevices);
+                            // The new extract id is the parsed family id followed by the module's
+                            // extract and extension suffixes. That concatenation is what the copied
+                            // record is renamed to.
+                            module.ExtractDeviceId = extractFamilyId + module.DbIdExtract + module.DbIdExtension;
+                            string supplyFamilyId = string.Empty;
+                            string supplyModelId = string.Empty;
+                            string supplyFamilyIdWOHgt = string.Empty;
+                            short modelIDAttrId = 1534;
+                            if (module.HasSupplyDevice)
+                            {
+                                supplyModelId = GetDbStringAttributeSilent(qpdSourceFile, modelIDAttrId);
+                                if (string.IsNullOrEmpty(supplyModelId))
+                                {
+                                    modelIDAttrId = 1533;
+                                    supplyModelId = GetDbStringAttribute(qpdSourceFile, modelIDAttrId);
+                                }
+                                // The height is substituted into the supply id template. The returned
+                                // id keeps the height, while the out value drops it.
+                                supplyFamilyId = ParseSupplyDeviceId(module.Height.ToString(), hoodDevices, out supplyFamilyIdWOHgt);
+                                module.SupplyDeviceId = supplyFamilyId + module.DbIdSupply + module.DbIdExtension;
+                            }
+
+                            short extractSizingMode;
+                            // Copy first, then modify: the Modify methods fetch the record from the
+                            // temporary database under the new id assigned here.
+                            CopyExtractDeviceRecord(extractFamilyId, out extractSizingMode, module.ExtractDeviceId);
+                            module.ExtractDeviceSizingMode = extractSizingMode;
+                            hood.ExtractModelStream = CreateModelRecord(modelId);
+                            if (module.HasSupplyDevice)
+                            {
+                                short supplySizingMode;
+                                CopySupplyDeviceRecords(supplyFamilyId, supplyFamilyIdWOHgt, out supplySizingMode, module.SupplyDeviceId);
+                                module.SupplyDeviceSizingMode = supplySizingMode;
+                                hood.SupplyModelStream = CreateModelRecord(supplyModelId);
+                            }
+                            ModifyExtractDeviceRecord(module.ExtractDeviceId, separator.Number, modelAttributeId, modelId,
+                                module.QModelParameters, module.ExtractConnSize);
+                            if (module.HasSupplyDevice)
+                            {
+                                // The supply model id was read from 1534, or from 1533 as a fallback.
+                                // It is written back under 1549 or 1525 to mirror which attribute
+                                // supplied it.
+                                ModifySupplyDeviceRecord(supplyFamilyIdWOHgt, module.SupplyDeviceId, module.Width,
+                                    modelIDAttrId == 1534 ? (short)1549 : (short)1525,
+                                    supplyModelId, module.QModelParameters, module.SupplyConnSize);
+                            }
                         }
                     }
-                    UnlockDatabase(ref qpdSourceFile);
+                    finally
+                    {
+                        UnlockDatabase(ref qpdSourceFile);
+                    }
                     // The stream is produced only after every module has been written and the
                     // source lock released.
                     hood.QpdMemoryStream = GetDatabaseStream(TempQpdFileName);
@@ -565,41 +571,46 @@ namespace BelviLix.Plugins.QPD
                 lock (ThreadLock)
                 {
                     LockDatabaseForRead(ref qbaseSourceFile);
-                    string qmodelId = string.Empty;
-                    string qmodelId13 = string.Empty;
-                    string[] familySizeList = null;
-                    uint qpdClass = MagiQpdClassId(airDevice.Class);
-                    if (qpdClass == 0)
+                    try
                     {
-                        throw new Exception(string.Empty);
-                    }
-                    // This resolves the family by product code and fills in the id, size list,
-                    // model ids and sizing mode. It throws if any of the required values are
-                    // missing.
-                    GetAtdFamilyRecordInfoWithProductCode(ref qbaseSourceFile, qpdClass, ref airDevice, ref qmodelId, ref qmodelId13, ref familySizeList);
-                    CopyRecord(ref qbaseSourceFile, ref qbaseTempFile);
-                    // Every variant named in the family's size list is copied. A missing variant
-                    // aborts the whole copy.
-                    CopyVariantRecords(ref qbaseSourceFile, ref qbaseTempFile, qpdClass, familySizeList);
-                    // The selected variant is looked up with "!" as the sizing-mode operator, and
-                    // its id must appear in the size list to set VariantSizeIndex.
-                    GetVariantRecordInfoWithProductCode(ref qbaseSourceFile, ref airDevice, qpdClass, familySizeList);
-                    if (!string.IsNullOrEmpty(qmodelId))
-                    {
-                        FetchQmodelRecord(ref qbaseSourceFile, qmodelId);
+                        string qmodelId = string.Empty;
+                        string qmodelId13 = string.Empty;
+                        string[] familySizeList = null;
+                        uint qpdClass = MagiQpdClassId(airDevice.Class);
+                        if (qpdClass == 0)
+                        {
+                            throw new Exception(string.Empty);
+                        }
+                        // This resolves the family by product code and fills in the id, size list,
+                        // model ids and sizing mode. It throws if any of the required values are
+                        // missing.
+                        GetAtdFamilyRecordInfoWithProductCode(ref qbaseSourceFile, qpdClass, ref airDevice, ref qmodelId, ref qmodelId13, ref familySizeList);
                         CopyRecord(ref qbaseSourceFile, ref qbaseTempFile);
-                        CopyAttachment(ref qbaseSourceFile, ref qbaseTempFile);
+                        // Every variant named in the family's size list is copied. A missing variant
+                        // aborts the whole copy.
+                        CopyVariantRecords(ref qbaseSourceFile, ref qbaseTempFile, qpdClass, familySizeList);
+                        // The selected variant is looked up with "!" as the sizing-mode operator, and
+                        // its id must appear in the size list to set VariantSizeIndex.
+                        GetVariantRecordInfoWithProductCode(ref qbaseSourceFile, ref airDevice, qpdClass, familySizeList);
+                        if (!string.IsNullOrEmpty(qmodelId))
+                        {
+                            FetchQmodelRecord(ref qbaseSourceFile, qmodelId);
+                            CopyRecord(ref qbaseSourceFile, ref qbaseTempFile);
+                            CopyAttachment(ref qbaseSourceFile, ref qbaseTempFile);
+                        }
+                        // Both model ids may be set, and each model record is copied with its
+                        // attachment.
+                        if (!string.IsNullOrEmpty(qmodelId13))
+                        {
+                            FetchQmodelRecord(ref qbaseSourceFile, qmodelId13);
+                            CopyRecord(ref qbaseSourceFile, ref qbaseTempFile);
+                            CopyAttachment(ref qbaseSourceFile, ref qbaseTempFile);
+                        }
                     }
-                    // Both model ids may be set, and each model record is copied with its
-                    // attachment.
-                    if (!string.IsNullOrEmpty(qmodelId13))
+                    finally
                     {
-                        FetchQmodelRecord(ref qbaseSourceFile, qmodelId13);
-                        CopyRecord(ref qbaseSourceFile, ref qbaseTempFile);
-                        CopyAttachment(ref qbaseSourceFile, ref qbaseTempFile);
+                        UnlockDatabase(ref qbaseSourceFile);
                     }
-
-                    UnlockDatabase(ref qbaseSourceFile);
                 }
                 airDevice.QpdMemoryStream = CreateFamilyStreamFromDatabase(airDevice.QpdTempFileName, airDevice.Class, airDevice.ID);
             }
@@ -1135,39 +1146,47 @@ namespace BelviLix.Plugins.QPD
 
         public static void CreateTempDatabase(ref AirDevice airDevice)
         {
-            // Replaces the shared static instance. DeleteTempDatabase uses whichever instance was
-            // created last.
-            qpdManager = new QPDManager();
-            qpdManager.OpenTempDb(ref airDevice);
-
-            // A null DatabaseExistent counts as false, so new records are created.
-            if(airDevice.DatabaseExistent == null || !(bool)airDevice.DatabaseExistent)
+            // Each call works on its own instance, so concurrent calls keep their own temporary
+            // databases. The shared static only keeps the last instance for DeleteTempDatabase,
+            // which deletes the file it is given.
+            QPDManager manager = new QPDManager();
+            qpdManager = manager;
+            manager.OpenTempDb(ref airDevice);
+            try
             {
-                switch (MagiQpdClassId(airDevice.Class))
+                // A null DatabaseExistent counts as false, so new records are created.
+                if(airDevice.DatabaseExistent == null || !(bool)airDevice.DatabaseExistent)
                 {
-                    case 4474177u:
-                    case 4474433u:
-                    case 4476737u:
-                    case 4477761u:
-                    case 4610113u:
-                    case 5462081u:
-                    case 5784897u:
-                        qpdManager.CreateAirDeviceRecords(airDevice);
-                        break;
-                    case 4342595u:
-                        qpdManager.CreateClimateBeamRecords((ClimateBeam)airDevice);
-                        break;
-                    // Class names not listed here leave the temporary database empty, and it is
-                    // still closed.
-                    default:
-                        break;
+                    switch (MagiQpdClassId(airDevice.Class))
+                    {
+                        case 4474177u:
+                        case 4474433u:
+                        case 4476737u:
+                        case 4477761u:
+                        case 4610113u:
+                        case 5462081u:
+                        case 5784897u:
+                            manager.CreateAirDeviceRecords(airDevice);
+                            break;
+                        case 4342595u:
+                            manager.CreateClimateBeamRecords((ClimateBeam)airDevice);
+                            break;
+                        // Class names not listed here leave the temporary database empty, and it is
+                        // still closed.
+                        default:
+                            break;
+                    }
+                }
+                else
+                {
+                    manager.CopyAirDeviceRecords(ref airDevice);
                 }
             }
-            else
+            finally
             {
-                qpdManager.CopyAirDeviceRecords(ref airDevice);
+                // The temporary database is closed also when creating or copying the records fails.
+                manager.CloseDB();
             }
-            qpdManager.CloseDB();
         }
 
         public static void DeleteTempDatabase(string fileName)
@@ -1505,6 +1524,11 @@ namespace BelviLix.Plugins.QPD
             var soundGenObject = ((Array)qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints)));
 
             List<QvDpLwPoint> maPoints = new List<QvDpLwPoint>();
+            // A record without sound generation data gives an empty list.
+            if (soundGenObject == null)
+            {
+                return maPoints;
+            }
 
             foreach (CQvDpLwPoints obj in soundGenObject)
             {
@@ -1536,15 +1560,22 @@ namespace BelviLix.Plugins.QPD
                 qpdTempFile.writeStreamFile(fileName);
             }
             catch
-            {}
+            {
+                throw new Exception("Database handling error.");
+            }
         }
 
         public MemoryStream CopyRecordsToStream(Dictionary<string, uint> recordsInfo)
         {
 
             Qbase.CQbaseFile qpdTargetFile = new Qbase.CQbaseFile();
-            string targetFileName = Path.ChangeExtension(Path.GetTempFileName(), DatabaseFileExtension);
-            if (qpdTargetFile.openDatabase(DdqFileName, targetFileName, true))
+            // As in OpenTempDb, the empty file from GetTempFileName only reserves the name and is
+            // removed once the database has been created under the .qpd name.
+            string tempFileName = Path.GetTempFileName();
+            string targetFileName = Path.ChangeExtension(tempFileName, DatabaseFileExtension);
+            bool targetOpened = qpdTargetFile.openDatabase(DdqFileName, targetFileName, true);
+            File.Delete(tempFileName);
+            if (targetOpened)
             {
                 foreach (var record in recordsInfo)
                 {
@@ -2395,13 +2426,14 @@ namespace BelviLix.Plugins.QPD
         {
             // Searching for ";name=" first stops a short name matching the tail of a longer one.
             // For example, looking up "B" in "AB=5;B=2" must not hit "AB=". Only the first
-            // parameter has no leading separator, so the plain "name=" search is the fallback.
+            // parameter has no leading separator, so the fallback matches "name=" only at the
+            // start of the string.
             string nameTocheck = ";" + paramName + "=";
             int paramIndex = qmodelParameters.IndexOf(nameTocheck, StringComparison.Ordinal);
             if (paramIndex == -1)
             {
                 nameTocheck = paramName + "=";
-                paramIndex = qmodelParameters.IndexOf(nameTocheck, StringComparison.Ordinal);
+                paramIndex = qmodelParameters.StartsWith(nameTocheck, StringComparison.Ordinal) ? 0 : -1;
             }
             if (paramIndex != -1)
             {
