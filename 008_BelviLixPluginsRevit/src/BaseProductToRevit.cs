@@ -136,7 +136,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                if (loadConnectorFamilyTransaction != null && loadConnectorFamilyTransaction.HasStarted())
+                if (loadConnectorFamilyTransaction != null && loadConnectorFamilyTransaction.IsValidObject && loadConnectorFamilyTransaction.GetStatus() == TransactionStatus.Started)
                 {
                     loadConnectorFamilyTransaction.RollBack();
                 }
@@ -220,7 +220,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                if (createFamilyTransaction != null && createFamilyTransaction.HasStarted())
+                if (createFamilyTransaction != null && createFamilyTransaction.IsValidObject && createFamilyTransaction.GetStatus() == TransactionStatus.Started)
                 {
                     createFamilyTransaction.RollBack();
                 }
@@ -373,7 +373,7 @@ namespace BelviLix.Plugins.Revit
             }
             catch (Exception ex)
             {
-                if (createInstanceTransaction != null && createInstanceTransaction.HasStarted())
+                if (createInstanceTransaction != null && createInstanceTransaction.IsValidObject && createInstanceTransaction.GetStatus() == TransactionStatus.Started)
                 {
                     createInstanceTransaction.RollBack();
                 }
@@ -467,7 +467,10 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                createConnectorInstanceTransaction.RollBack();
+                if (createConnectorInstanceTransaction.IsValidObject && createConnectorInstanceTransaction.GetStatus() == TransactionStatus.Started)
+                {
+                    createConnectorInstanceTransaction.RollBack();
+                }
                 statusMsg = "Connector definition failed.";
             }
             return false;
@@ -522,7 +525,10 @@ namespace BelviLix.Plugins.Revit
             }
             catch
             {
-                createConnectorFamilyInstanceTransaction.RollBack();
+                if (createConnectorFamilyInstanceTransaction.IsValidObject && createConnectorFamilyInstanceTransaction.GetStatus() == TransactionStatus.Started)
+                {
+                    createConnectorFamilyInstanceTransaction.RollBack();
+                }
                 statusMsg = "Connector family instance creation failed.";
             }
             return null;
@@ -573,7 +579,10 @@ namespace BelviLix.Plugins.Revit
             catch
             {
                 statusMsg = "Connector rotation failed.";
-                rotateConnectorTransaction.RollBack();
+                if (rotateConnectorTransaction.IsValidObject && rotateConnectorTransaction.GetStatus() == TransactionStatus.Started)
+                {
+                    rotateConnectorTransaction.RollBack();
+                }
                 return false;
             }
 

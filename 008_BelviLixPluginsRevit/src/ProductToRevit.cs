@@ -163,7 +163,11 @@ namespace BelviLix.Plugins.Revit
                 }
                 catch (Exception)
                 {
-                    transaction.RollBack();
+                    // CreateFamily has already rolled back the transaction when it reports failure.
+                    if (transaction.GetStatus() == TransactionStatus.Started)
+                    {
+                        transaction.RollBack();
+                    }
                 }
             }
 
@@ -530,7 +534,7 @@ namespace BelviLix.Plugins.Revit
             if (res.result == COperationResult.ResultType.rtNoRxCreated)
             {
                 // The shared transaction is rolled back here, and the caller then throws and rolls
-                // back again inside its own catch.
+                // back only what is still open.
                 transaction.RollBack();
                 foreach (COperationResultMessage msgItem in res)
                 {

@@ -138,9 +138,9 @@ namespace BelviLix.Plugins.Revit
                     progressBarThread.Abort();
                 }
 
-                // The group is rolled back only if it actually started, since construction or
-                // Start itself may have thrown.
-                if (transGroup != null && transGroup.HasStarted())
+                // The group is rolled back only if it is still open: construction or Start itself
+                // may have thrown, and a group the using block has disposed is already rolled back.
+                if (transGroup != null && transGroup.IsValidObject && transGroup.GetStatus() == TransactionStatus.Started)
                 {
                     transGroup.RollBack();
                 }

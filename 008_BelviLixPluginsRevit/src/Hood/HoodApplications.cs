@@ -295,7 +295,7 @@ namespace BelviLix.Plugins.Revit.Hood
                 // and remove the temporary QPD file.
                 if (progressBar != null) progressBar.Close();
                 if (progressBarThread.IsAlive) progressBarThread.Abort();
-                tg?.RollBack();
+                if (tg != null && tg.IsValidObject && tg.GetStatus() == TransactionStatus.Started) tg.RollBack();
                 DeleteTempDatabase(hood);
 				System.Windows.MessageBox.Show("Cannot insert hood to Revit project." + Environment.NewLine + exception.Message, "Hood insert operation", MessageBoxButton.OK, MessageBoxImage.Error);
 			}

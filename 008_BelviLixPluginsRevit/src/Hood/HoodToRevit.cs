@@ -71,7 +71,8 @@ namespace BelviLix.Plugins.Revit.Hood
 
             elementIds = new List<ElementId>();
             categoryId = null;
-            // Declared outside the using block so the catch can still reach it to roll back.
+            // Declared outside the using block so the catch can still reach it to roll back. A
+            // group the using block has already disposed was rolled back by the disposal.
             TransactionGroup addingTrans = null;
             try
             {
@@ -101,7 +102,10 @@ namespace BelviLix.Plugins.Revit.Hood
             }
             catch
             {
-                addingTrans?.RollBack();
+                if (addingTrans != null && addingTrans.IsValidObject && addingTrans.GetStatus() == TransactionStatus.Started)
+                {
+                    addingTrans.RollBack();
+                }
             }
             return retVal;
         }
