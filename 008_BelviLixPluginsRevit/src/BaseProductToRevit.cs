@@ -277,6 +277,7 @@ namespace BelviLix.Plugins.Revit
                     return false;
                 }
 
+                FamilyInstances.AddRange(operationResult.OfType<FamilyInstance>());
                 SetFamilyInstanceParams();
 
                 SetFamilyInstanceSystem();
@@ -331,10 +332,10 @@ namespace BelviLix.Plugins.Revit
                 using (createInstanceTransaction = new Transaction(RevitDoc, "Define family instance"))
                 {
                     createInstanceTransaction.Start();
-                    // FamilyInstances.First() is the first instance ever added to this object.
-                    // Every later connector is positioned and rotated relative to that instance.
-                    CInstanceCreator.rotateInstance(FamilyInstances.First(), location.HandOrientation, location.Normal);
-                    categoryId = FamilyInstances.First().Category.Id;
+                    // FamilyInstances.Last() is the instance just placed above. Its connectors are
+                    // positioned and rotated relative to that instance.
+                    CInstanceCreator.rotateInstance(FamilyInstances.Last(), location.HandOrientation, location.Normal);
+                    categoryId = FamilyInstances.Last().Category.Id;
 
                     SetFamilyInstanceParams();
 
@@ -346,7 +347,7 @@ namespace BelviLix.Plugins.Revit
                 // A cold-water inlet connector is added only when the placed product lacks one and
                 // a connector family was loaded. When the family is present, the stub list was
                 // filled from the same non-empty port list, so First() has an element.
-                if (!FamilyInstances.First().ContainsConnector(Domain.DomainPiping, PipeSystemType.DomesticColdWater, FlowDirectionType.In) && coldWaterConnectorFamily != null)
+                if (!FamilyInstances.Last().ContainsConnector(Domain.DomainPiping, PipeSystemType.DomesticColdWater, FlowDirectionType.In) && coldWaterConnectorFamily != null)
                 {
                     var connector = CreateConnector(coldWaterConnectorFamily, coldWaterConnectionStubs.First(), Domain.DomainPiping, PipeSystemType.DomesticColdWater, FlowDirectionType.In, out statusMsg);
                     if (connector == null)
@@ -358,7 +359,7 @@ namespace BelviLix.Plugins.Revit
                 }
 
                 // The same rule as for cold water applies here, for a sanitary outlet.
-                if (!FamilyInstances.First().ContainsConnector(Domain.DomainPiping, PipeSystemType.Sanitary, FlowDirectionType.Out) && sewerConnectorFamily != null)
+                if (!FamilyInstances.Last().ContainsConnector(Domain.DomainPiping, PipeSystemType.Sanitary, FlowDirectionType.Out) && sewerConnectorFamily != null)
                 {
                     var connector = CreateConnector(sewerConnectorFamily, sewerConnectionStubs.First(), Domain.DomainPiping, PipeSystemType.Sanitary, FlowDirectionType.Out, out statusMsg);
                     if (connector == null)
@@ -499,8 +500,8 @@ namespace BelviLix.Plugins.Revit
                 using (createConnectorFamilyInstanceTransaction)
                 {
                     createConnectorFamilyInstanceTransaction.Start();
-                    var level = RevitDoc.GetElement(FamilyInstances.First().LevelId) as Autodesk.Revit.DB.Level;
-                    var pointInstanceLocation = FamilyInstances.First().GetLocationPoint();
+                    var level = RevitDoc.GetElement(FamilyInstances.Last().LevelId) as Autodesk.Revit.DB.Level;
+                    var pointInstanceLocation = FamilyInstances.Last().GetLocationPoint();
 
                     var location = new XYZ(
                         UnitUtils.ConvertToInternalUnits(stub.Position.X, UnitTypeId.Millimeters),
@@ -563,7 +564,7 @@ namespace BelviLix.Plugins.Revit
                     var handOrientationAxis = (modelConnector.Direction.ToXYZ().AngleTo(XYZ.BasisZ) < modelConnector.Direction.ToXYZ().AngleTo(XYZ.BasisZ.Negate())) ? XYZ.BasisY : XYZ.BasisY.Negate();
                     CInstanceCreator.rotateInstance(instance, handOrientationAxis, modelConnector.Direction.ToXYZ().AngleTo(XYZ.BasisY));
 
-                    var locationPoint = FamilyInstances.First().GetLocationPoint();
+                    var locationPoint = FamilyInstances.Last().GetLocationPoint();
                     // After the local alignment, the connector is turned about a vertical axis
                     // through the host point by the host's rotation, so it follows the host's
                     // orientation.

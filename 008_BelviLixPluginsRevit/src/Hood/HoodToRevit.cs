@@ -116,13 +116,13 @@ namespace BelviLix.Plugins.Revit.Hood
         /// </summary>
         public override void SetFamilyInstanceParams()
         {
-            var isValueSet2 = FamilyInstances.First().SetOffset(hood.TopOffset, null);
+            var isValueSet2 = FamilyInstances.Last().SetOffset(hood.TopOffset, null);
             if (!isValueSet2)
             {
                 throw new Exception();
             }
 
-            var isValueSet = FamilyInstances.First().SetAirFlow(airFlow, null);
+            var isValueSet = FamilyInstances.Last().SetAirFlow(airFlow, null);
             if (!isValueSet)
             {
                 throw new Exception();
@@ -148,9 +148,9 @@ namespace BelviLix.Plugins.Revit.Hood
             // Need to add family instance connector to system, so create ConnectorSet
             ConnectorSet connectorSet = new ConnectorSet();
             // Go through connectors, get the correct connectors
-            if (FamilyInstances.First().MEPModel.ConnectorManager != null)
+            if (FamilyInstances.Last().MEPModel.ConnectorManager != null)
             {
-                foreach (Connector connector in FamilyInstances.First().MEPModel.ConnectorManager.Connectors)
+                foreach (Connector connector in FamilyInstances.Last().MEPModel.ConnectorManager.Connectors)
                 {
                     // Want to connect to "duct" connectors
                     if (connector.Domain == Domain.DomainHvac)
