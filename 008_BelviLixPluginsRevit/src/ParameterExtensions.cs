@@ -217,17 +217,17 @@ namespace BelviLix.Plugins.Revit
         public static double GetAirFlow(this Element element, out bool status, ForgeTypeId unit = null)
         {
             unit = (unit == null) ? UnitTypeId.LitersPerSecond : unit;
-            // The read side does not check whether McAirFlow exists. A non-equipment element that
-            // was written through McAirFlow by SetAirFlow is read here from RBS_DUCT_FLOW_PARAM,
-            // so a value set and then read back can differ.
-            if (!((BuiltInCategory)element.Category.Id.IntegerValue).Equals(BuiltInCategory.OST_MechanicalEquipment))
+            // Reads the parameter SetAirFlow writes: the built-in duct flow only for an element
+            // that is not mechanical equipment and has no McAirFlow.
+            if (!((BuiltInCategory)element.Category.Id.IntegerValue).Equals(BuiltInCategory.OST_MechanicalEquipment)
+                && !new CElementParameters(element).paramExists(CSharedParamId.McAirFlow))
             {
                 return GetParameterValue<BuiltInParameter>(element, BuiltInParameter.RBS_DUCT_FLOW_PARAM, out status, unit);
             }
             else
             {
-                // Mechanical equipment reads only the shared McAirFlow value, matching the first
-                // branch of SetAirFlow.
+                // Mechanical equipment and elements with McAirFlow read the shared McAirFlow
+                // value, matching the first two branches of SetAirFlow.
                 return GetMcAirFlow(element, out status, unit);
             }
         }
@@ -334,9 +334,9 @@ namespace BelviLix.Plugins.Revit
 
         public static double GetGivenTemperatureDifference(this Element element, out bool status, ForgeTypeId unit = null)
         {
-            // Defaulting to Celsius for a temperature difference yields the same number as kelvin,
-            // since only the offset differs between the scales.
-            unit = (unit == null) ? UnitTypeId.Celsius : unit;
+            // A difference has no offset, so the default is kelvin: a difference in kelvin is the
+            // same number as in degrees Celsius, while Celsius itself would subtract 273.15.
+            unit = (unit == null) ? UnitTypeId.Kelvin : unit;
             return GetParameterValue<CSharedParamId>(element, CSharedParamId.McGivenTemperatureDifference, out status, unit);
         }
       

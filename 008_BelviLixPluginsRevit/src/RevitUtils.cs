@@ -756,20 +756,14 @@ namespace BelviLix.Plugins.Revit
                     select system).Single();
         }
 
-        /// <summary>
-        /// This reads the HVAC pressure format options, not the piping ones.
-        /// </summary>
         public static ForgeTypeId GetRevitPipingPressureUnit(Document document)
         {
-            return GetRevitPressureUnitType(document, UnitType.UT_HVAC_Pressure);
+            return GetRevitPressureUnitType(document, UnitType.UT_Piping_Pressure);
         }
 
-        /// <summary>
-        /// This returns the piping pressure unit, not a flow unit.
-        /// </summary>
         public static ForgeTypeId GetRevitPipingFlowUnit(Document document)
         {
-            return GetRevitPressureUnitType(document, UnitType.UT_Piping_Pressure);
+            return GetRevitFlowUnitType(new UIDocument(document), UnitType.UT_Piping_Flow);
 
         }
 
