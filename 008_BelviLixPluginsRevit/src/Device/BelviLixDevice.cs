@@ -160,7 +160,11 @@ namespace BelviLix.Plugins.Revit.Device
                     resultList = InstallBendSilencer(this.RvtApp, UiDoc, revitFamSym);
 
                     if (resultList == null)
+                    {
+                        pt.RollBack();
+                        mainTransaction.RollBack();
                         return false;
+                    }
                     pt.Commit();
                 }
                 else
@@ -175,9 +179,10 @@ namespace BelviLix.Plugins.Revit.Device
                 if (resultList != null && resultList.Count > 0)
                 {
                     // Set the instance parameters.
+                    Transaction ptInstParam = null;
                     try
                     {
-                        Transaction ptInstParam = new Transaction(UiDoc.Document, "Set instance parameters");
+                        ptInstParam = new Transaction(UiDoc.Document, "Set instance parameters");
                         ptInstParam.Start();
                         foreach (Element insertedElem in resultList)
                         {
@@ -223,6 +228,12 @@ namespace BelviLix.Plugins.Revit.Device
                     }
                     catch (Autodesk.Revit.Exceptions.InvalidOperationException)
                     {
+                        if (ptInstParam != null && ptInstParam.GetStatus() == TransactionStatus.Started)
+                        {
+                            ptInstParam.RollBack();
+                        }
+                        mainTransaction.RollBack();
+                        return false;
                     }
                 }
             }
@@ -473,7 +484,14 @@ namespace BelviLix.Plugins.Revit.Device
                         bend = resultBend as FamilyInstance;
                 }
 
-                // If the bend pick failed or was not a family instance, bend is still null here.
+                // A cancelled bend pick, or a pick that is not a family instance, cancels like the
+                // duct pick below.
+                if (bend == null)
+                {
+                    silencer.Document.Delete(silencer.Id);
+                    return false;
+                }
+
                 List<Connector> bendConnList = BelviLixMgr.GetEndConnectors(bend);
 
                 Connector neighbourConn0 = GetNeighbourDuctConnector(bendConnList[0]);
