@@ -113,8 +113,8 @@ namespace BelviLix.Plugins.Revit.Ventilation
                     // viewConfig must be null or an InsertProductsViewConfig, otherwise this cast
                     // throws and the insert is reported as failed.
                     var view = new InsertProductsView(new InsertProductsViewModel(products, systems, coolingAndHeatingSystems, false, null, settings, (InsertProductsViewConfig)viewConfig));
-                    // Closing or cancelling the dialog gives false, so nothing is inserted and the
-                    // temp database is still deleted below.
+                    // Closing or cancelling the dialog gives false, so nothing is inserted, the
+                    // temp database is deleted and null is returned.
                     var viewDialogResult = view.ShowDialog().GetValueOrDefault();
 
                     if (viewDialogResult == true)
@@ -146,6 +146,11 @@ namespace BelviLix.Plugins.Revit.Ventilation
                                 throw new Exception(airDeviceProductCode);
                         }
                     }
+                    else
+                    {
+                        DeleteTempDatabase(airDevice);
+                        return null;
+                    }
                 }
                 else // insert product silently to Revit
                 {
@@ -172,7 +177,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 // Remove temp db file.
                 DeleteTempDatabase(airDevice);
                 // The code returned comes from the selected variant, not from the code the add
-                // calls wrote, so it is returned even when the dialog was cancelled.
+                // calls wrote.
                 return airDevice.GetSelectedVariantProductCodeAll();
             }
             catch (Exception ex)
@@ -492,6 +497,10 @@ namespace BelviLix.Plugins.Revit.Ventilation
                         // not collected.
                         updater.UnRegister();
                     }
+                }
+                else
+                {
+                    throw new Exception("The action was canceled. Product data is not valid for BelviLix.");
                 }
             }
             else
