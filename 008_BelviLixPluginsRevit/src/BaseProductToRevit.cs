@@ -233,9 +233,9 @@ namespace BelviLix.Plugins.Revit
         {
             statusMsg = string.Empty;
             var family = XmlSerializeUtils.SerializeObject(familyData);
-            // The XML text is encoded as ASCII, so any non-ASCII character in the family data
-            // turns into '?'.
-            var memoryStream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(family));
+            // The XML text is encoded as UTF-8, which XML readers take by default, so non-ASCII
+            // characters in the family data are kept.
+            var memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(family));
             var pluginData = new CPluginFamilyCreator(RevitApp, RevitDoc, memoryStream);
 
             FamilySymbol = pluginData.CreateFamily();

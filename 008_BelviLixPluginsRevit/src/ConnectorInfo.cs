@@ -15,9 +15,9 @@ namespace BelviLix.Plugins.Revit
         /// <returns>The connectordata, or null if data was not found</returns>
         public static CConnectorInfo Get(Connector connector)
         {
-            // Throws if the connector's owner is not a FamilyInstance, because the cast result is
-            // dereferenced without a check.
-            var data = StaticUtils.familyConnectorData((connector.Owner as FamilyInstance).Symbol.Family);
+            // A connector owned by anything but a FamilyInstance (a pipe or duct) has no family
+            // connector data.
+            var data = connector.Owner is FamilyInstance familyInstance ? StaticUtils.familyConnectorData(familyInstance.Symbol.Family) : null;
             if (data != null)
             {
                 foreach (CConnectorInfo connectionInfo in data.connectorInfoSet)
@@ -31,7 +31,8 @@ namespace BelviLix.Plugins.Revit
                 }
             }
 
-            // Null means either the family has no connector data or none matches this connector.
+            // Null means either the owner or its family has no connector data or none matches this
+            // connector.
             return null;
         }
     }
