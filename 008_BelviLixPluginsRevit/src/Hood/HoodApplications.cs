@@ -515,6 +515,7 @@ namespace BelviLix.Plugins.Revit.Hood
             catch (Exception)
             {
                 statusMsg = "Family instance creation failed.";
+                instances = null;
             }
 
             return instances;

@@ -160,8 +160,8 @@ namespace BelviLix.Plugins.Revit.Pump
 			{
 				pumpInserted &= ProductToRevit(pump);
 			}
-			// The temporary QPD file is deleted only on the normal path; an exception thrown
-			// earlier skips this deletion.
+			// The temporary QPD file is deleted here on the normal path and in the catch after
+			// an exception.
 			databaseManager.DeleteDB(pump.QpdTempFileName);
 			return pumpInserted ? pump.GetSelectedVariantProductCodeAll() : null;
 		}
@@ -169,6 +169,7 @@ namespace BelviLix.Plugins.Revit.Pump
 		{
 			var platform = BelviLixLoaded ? "BelviLix" : "Revit";
 			MessageBox.Show($"Cannot insert pump product to {platform} project.{Environment.NewLine}{exception.Message}", @"Pump product insert", MessageBoxButton.OK, MessageBoxImage.Error);
+			databaseManager?.DeleteDB(pump.QpdTempFileName);
 		}
 		return null;
 		}
@@ -219,8 +220,9 @@ namespace BelviLix.Plugins.Revit.Pump
 		}
 
 		/// <summary>
-		/// Adds the product to the BelviLix dataset and then starts its installation. Any failure,
-		/// including thrown verification errors, gives false.
+		/// Adds the product to the BelviLix dataset and then starts its installation. A status that
+		/// passes verification but is not Ok gives false; a failure is thrown on to InsertPump,
+		/// which shows it.
 		/// </summary>
 		private bool ProductToBelviLix(Models.Pump.Pump pump)
 		{
@@ -247,6 +249,7 @@ namespace BelviLix.Plugins.Revit.Pump
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return false;
 		}

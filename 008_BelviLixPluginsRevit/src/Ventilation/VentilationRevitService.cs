@@ -182,14 +182,15 @@ namespace BelviLix.Plugins.Revit.Ventilation
             }
             catch (Exception ex)
             {
-                // Every failure ends in a message box and a null return; the temp database is not
-                // deleted on this path.
+                // Every failure ends in a message box, the removal of the temp database and a null
+                // return.
                 string placeHolder = BelviLixLoaded ? "BelviLix" : "Revit";
                 MessageBox.Show(
                     $"Cannot insert device to {placeHolder} project.{Environment.NewLine}{ex.Message}",
                     "Air device insert operation",
                     MessageBoxButton.OK,
                     MessageBoxImage.Hand);
+                DeleteTempDatabase(airDevice);
             }
 
             return null;
