@@ -95,6 +95,18 @@ namespace BelviLix.Tests
             Assert.Equal(new double[] { 3, 1, 5, 0, -1 }, Node(b, 2));
         }
 
+        [Fact]
+        public void ConvertToGmModel_InsertRotatedBy90_TurnsBlockXToY()
+        {
+            // Block line (0,0,0)-(1,0,0) inserted at (10,0,0), rotated 90 degrees about the normal Z.
+            byte[] b = Convert("0 SECTION 2 BLOCKS 0 BLOCK 2 W 0 LINE 10 0 20 0 30 0 11 1 21 0 31 0 0 ENDBLK 0 ENDSEC " +
+                "0 SECTION 2 ENTITIES 0 INSERT 2 W 10 10 20 0 30 0 50 90 0 ENDSEC 0 EOF",
+                true, false, false, false, false, out int nodes);
+
+            Assert.Equal(10, Node(b, 2)[2], 9);
+            Assert.Equal(1, Node(b, 2)[3], 9);
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("not a drawing")]

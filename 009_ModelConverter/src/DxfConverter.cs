@@ -168,6 +168,12 @@ namespace ModelConverter
                         x.set(0, 0, ((scale.Y < 0) ? -1 : 1));
                     }
                 }
+                // The insert's rotation (degrees) turns the x axis about the normal:
+                // x cos(r) + (n x x) sin(r), with n the unit normal.
+                double angle = insert.Rotation * Math.PI / 180, n = Math.Sqrt(z.dx * z.dx + z.dy * z.dy + z.dz * z.dz);
+                x.set(x.dx * Math.Cos(angle) + (z.dy * x.dz - z.dz * x.dy) / n * Math.Sin(angle),
+                      x.dy * Math.Cos(angle) + (z.dz * x.dx - z.dx * x.dz) / n * Math.Sin(angle),
+                      x.dz * Math.Cos(angle) + (z.dx * x.dy - z.dy * x.dx) / n * Math.Sin(angle));
                 // Scaling is applied in block space before the move, so the scale is not turned by
                 // the insert's rotation.
                 tmpModel.scale(scale.X, scale.Y, scale.Z);

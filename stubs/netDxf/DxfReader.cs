@@ -151,6 +151,7 @@ namespace netDxf
                         BlockName = Text(start, end, 2),
                         Position = ToWorld(Point(start, end, 10), insertNormal),
                         Scale = new Vector3(Number(start, end, 41, 1), Number(start, end, 42, 1), Number(start, end, 43, 1)),
+                        Rotation = Number(start, end, 50, 0),
                         Normal = insertNormal
                     };
                     inserts.Add(insert);

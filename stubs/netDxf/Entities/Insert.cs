@@ -15,6 +15,9 @@ namespace netDxf.Entities
 
         public Vector3 Scale { get; set; } = new Vector3(1, 1, 1);
 
+        /// <summary>Rotation about the normal, in degrees.</summary>
+        public double Rotation { get; set; }
+
         public Vector3 Normal { get; set; } = new Vector3(0, 0, 1);
     }
 }
