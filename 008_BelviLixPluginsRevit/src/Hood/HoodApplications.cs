@@ -229,6 +229,7 @@ namespace BelviLix.Plugins.Revit.Hood
                             throw new Exception(statusMsg);
                         case 0:
                             tg?.RollBack();
+                            DeleteTempDatabase(hood);
                             return null;
                     }
 
@@ -387,8 +388,9 @@ namespace BelviLix.Plugins.Revit.Hood
         }
 
         /// <summary>
-        /// Returns the number of frames placed, 0 if none, and -1 on any exception. Locations and
-        /// level are filled only when frames exist, and level is taken from the first frame.
+        /// Returns the number of frames placed, 0 if none, and -1 on any exception or when the
+        /// placement reports an error in statusMsg. Locations and level are filled only when frames
+        /// exist, and level is taken from the first frame.
         /// </summary>
         public int AddFrames(ref string statusMsg, ref List<RevitFamilyInstanceLocation> locations, ref Autodesk.Revit.DB.Level level)
         {
@@ -423,7 +425,7 @@ namespace BelviLix.Plugins.Revit.Hood
                 var frames = CreateFamilyInstances(ref statusMsg);
                 if (frames == null)
                 {
-                    instanceCount = 0;
+                    instanceCount = string.IsNullOrEmpty(statusMsg) ? 0 : -1;
                 }
                 else
                 {
@@ -450,11 +452,12 @@ namespace BelviLix.Plugins.Revit.Hood
                     tr.Commit();
                 }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
-                // Rolls back only the transaction that was last created, which may already be
-                // committed.
-                tr?.RollBack();
+                statusMsg = exception.Message;
+                // Rolls back the transaction that was last created only if it is still open; one
+                // the using block has disposed was rolled back by the disposal.
+                if (tr != null && tr.IsValidObject && tr.GetStatus() == TransactionStatus.Started) tr.RollBack();
             }
 
             return instanceCount;

@@ -211,12 +211,18 @@ namespace BelviLix.Plugins.Revit.Pump
 			databaseManager = new QPDManager();
 			databaseManager.OpenTempDb(ref pump);
 
-			if (pump.DatabaseExistent == null || pump.DatabaseExistent == false)
+			try
 			{
-				// pump model id was not found from existing DB. New one was created, add records.
-				databaseManager.CreatePumpRecords(pump);
+				if (pump.DatabaseExistent == null || pump.DatabaseExistent == false)
+				{
+					// pump model id was not found from existing DB. New one was created, add records.
+					databaseManager.CreatePumpRecords(pump);
+				}
 			}
-			databaseManager.CloseDB();
+			finally
+			{
+				databaseManager.CloseDB();
+			}
 		}
 
 		/// <summary>
@@ -255,8 +261,8 @@ namespace BelviLix.Plugins.Revit.Pump
 		}
 
 		/// <summary>
-		/// Any exception, including the status message from AddProduct, is swallowed and reported
-		/// as false.
+		/// Any exception, including the status message from AddProduct, is thrown on to
+		/// InsertPump, which shows it.
 		/// </summary>
 		private bool ProductToRevit(Models.Pump.Pump pump)
 		{
@@ -271,6 +277,7 @@ namespace BelviLix.Plugins.Revit.Pump
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return false;
 		}

@@ -391,21 +391,27 @@ namespace BelviLix.Plugins.Revit.Ventilation
         {
             qpdManager = new QPD.QPDManager();
             qpdManager.OpenTempDb(ref airDevice);
-            // Records are created when existence is unknown or false, and copied only when it is
-            // known to be true.
-            if (!airDevice.DatabaseExistent.HasValue ||
-                airDevice.DatabaseExistent.HasValue && airDevice.DatabaseExistent.Value == false)
+            try
             {
-                qpdManager.CreateAirDeviceRecords(airDevice);
+                // Records are created when existence is unknown or false, and copied only when it is
+                // known to be true.
+                if (!airDevice.DatabaseExistent.HasValue ||
+                    airDevice.DatabaseExistent.HasValue && airDevice.DatabaseExistent.Value == false)
+                {
+                    qpdManager.CreateAirDeviceRecords(airDevice);
+                }
+                else
+                {
+                    qpdManager.CopyAirDeviceRecords(ref airDevice);
+                }
+                // The stream is loaded into the device before the database is closed, so the BelviLix
+                // path can read it from QpdMemoryStream.
+                qpdManager.GetDatabaseStream(ref airDevice);
             }
-            else
+            finally
             {
-                qpdManager.CopyAirDeviceRecords(ref airDevice);
+                qpdManager.CloseDB();
             }
-            // The stream is loaded into the device before the database is closed, so the BelviLix
-            // path can read it from QpdMemoryStream.
-            qpdManager.GetDatabaseStream(ref airDevice);
-            qpdManager.CloseDB();
         }
 
         /// <summary>
@@ -491,6 +497,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                     catch (Exception e)
                     {
                         MessageBox.Show(e.Message);
+                        throw;
                     }
                     finally
                     {
