@@ -192,7 +192,7 @@ namespace BelviLix.Plugins.Revit
                 if (productDataSettings == null)
                 {
                     // This exception is caught by the surrounding catch, so a null settings object
-                    // gives false without a status message.
+                    // gives false with this message in statusMsg.
                     throw new Exception("Create family: No settings defined");
                 }
                 using (createFamilyTransaction = new Transaction(RevitDoc, "Create family"))
@@ -218,12 +218,13 @@ namespace BelviLix.Plugins.Revit
                     return true;
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 if (createFamilyTransaction != null && createFamilyTransaction.IsValidObject && createFamilyTransaction.GetStatus() == TransactionStatus.Started)
                 {
                     createFamilyTransaction.RollBack();
                 }
+                statusMsg += ex.Message;
             }
 
             return false;

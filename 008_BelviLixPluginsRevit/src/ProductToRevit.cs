@@ -222,8 +222,8 @@ namespace BelviLix.Plugins.Revit
                     }
 
                     // Assimilate merges all inner transactions into one undo step, "Insert ...".
-                    // It runs even when instance creation reports false, because that failure is
-                    // returned and not thrown.
+                    // A failure while setting up the placed instances is thrown and rolls the group
+                    // back below.
                     transGroup.Assimilate();
                 }
                 catch (Exception)
@@ -401,9 +401,10 @@ namespace BelviLix.Plugins.Revit
 
         public void AddAdditionalParameters(Family family, List<KeyValueItem> additionalProperties, double airflow, double pressureDrop)
         {
+            Document familyDoc = null;
             try
             {
-                Document familyDoc = uiDoc.Document.EditFamily(family);
+                familyDoc = uiDoc.Document.EditFamily(family);
                 using (Transaction trans = new Transaction(familyDoc, $"Set additional params for family {family.Name}"))
                 {
                     trans.Start();
@@ -459,6 +460,10 @@ namespace BelviLix.Plugins.Revit
             catch (Exception)
             {
                 // These parameters are only nice to show and should not break anything
+            }
+            finally
+            {
+                familyDoc?.Close(false);
             }
         }
 
@@ -1035,6 +1040,7 @@ namespace BelviLix.Plugins.Revit
             catch (Exception)
             {
                 statusMsg = "Family instance creation failed.";
+                throw;
             }
 
             return result;
@@ -1250,6 +1256,7 @@ namespace BelviLix.Plugins.Revit
             catch (Exception)
             {
                 statusMsg = "Family instance creation failed.";
+                throw;
             }
 
             return result;
@@ -1442,11 +1449,10 @@ namespace BelviLix.Plugins.Revit
                 while (newNameOk)
                 {
                     rfaNameNoCollision = rfaName;
-                    // The separator is chosen by looking at newRfaName, which is the previous
-                    // candidate and not the base name. With rfaName "ABC", the tries are
-                    // "ABC_0001", "ABC_0002" and so on. A base name ending in "_" gets "ABC_0001"
-                    // first, because the check sees the unmodified name on the first pass only.
-                    if (newRfaName.Substring(newRfaName.Length - 1) == "_")
+                    // The separator is chosen by looking at the base name. With rfaName "ABC", the
+                    // tries are "ABC_0001", "ABC_0002" and so on; a base name "ABC_" gets only the
+                    // number, so its tries are "ABC_0001", "ABC_0002" and so on as well.
+                    if (rfaNameNoCollision.Substring(rfaNameNoCollision.Length - 1) == "_")
                     {
                         // The "0000" format pads the index to four digits, so index 7 becomes
                         // "0007". Index 10000 simply grows to five digits.
