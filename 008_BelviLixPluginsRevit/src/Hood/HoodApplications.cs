@@ -327,12 +327,17 @@ namespace BelviLix.Plugins.Revit.Hood
         {
            qpdManager = new QPDManager();
            qpdManager.OpenTempDb(ref hood);
-           if (hood.DatabaseExistent)
+           try
            {
-               qpdManager.CopyHoodRecords(ref hood);
+               if (hood.DatabaseExistent)
+               {
+                   qpdManager.CopyHoodRecords(ref hood);
+               }
            }
-
-           qpdManager.CloseDB();
+           finally
+           {
+               qpdManager.CloseDB();
+           }
         }
     
         private void DeleteTempDatabase(Models.Hood.Hood hood)
