@@ -401,10 +401,10 @@ namespace BelviLix.Plugins.Revit.SyviRia
 
         private void CreateRibbonButtons(RibbonPanel panel)
         {
-            var thisAssemblyPath = Assembly.GetExecutingAssembly();
+            var thisAssembly = Assembly.GetExecutingAssembly();
             // The class name string must be the full name of the ImportAhu command class.
             // UpdateRibbonButtons finds the button by this same string.
-            AddPluginButton(thisAssemblyPath, panel, Properties.LocalizedLanguage.strCommandImportAHU,
+            AddPluginButton(thisAssembly, panel, Properties.LocalizedLanguage.strCommandImportAHU,
                 "BelviLix.Plugins.Revit.SyviRia.ImportAhu", ToImageSource(new Bitmap(Properties.Resources.Import16x16)),
                 ToImageSource(new Bitmap(Properties.Resources.Import32x32)), string.Format(Properties.LocalizedLanguage.strCommandImportAHUTooltip, AhuDimensioningSoftwareName),
                 string.Format(Properties.LocalizedLanguage.strCommandImportAHUDescription, CustomerName), ToImageSource(new Bitmap(Properties.Resources.logo)));
