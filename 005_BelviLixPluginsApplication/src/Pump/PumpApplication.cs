@@ -92,11 +92,11 @@ namespace BelviLix.Plugins.Application.Pump
                 // Links the inserted variant to the chosen piping system; it is null when no pipe
                 // data was read.
                 pump.GetSelectedVariant().SystemUniqueId = pipeData?.SystemUniqueId;
-                var result2 = PumpService.InsertPump(pump);
+                var productCode = PumpService.InsertPump(pump);
                 // Statistics are recorded only when InsertPump returns a non-empty result.
-                if (!string.IsNullOrEmpty(result2))
+                if (!string.IsNullOrEmpty(productCode))
                 {
-                    this.AddStatistics(this, BelviLixPluginStatistics.Action.Insert, pump.GetProductCodeAll(), result2, this.GetPlatformName(), this.GetPlatformVersion(), pump.StatisticsProductClass(), pump.StatisticsCustomClass());
+                    this.AddStatistics(this, BelviLixPluginStatistics.Action.Insert, pump.GetProductCodeAll(), productCode, this.GetPlatformName(), this.GetPlatformVersion(), pump.StatisticsProductClass(), pump.StatisticsCustomClass());
                 }
             }
             catch (Exception ex)
