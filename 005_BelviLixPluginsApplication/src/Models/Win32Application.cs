@@ -35,7 +35,7 @@ namespace BelviLix.Plugins.Application.Models
             processInfo.FileName = this.executable;
             processInfo.WindowStyle = ProcessWindowStyle.Normal;
 
-            int returnNum;
+            int exitCode;
             // Process.Start can return null when an existing process is reused, and start failures
             // throw to the caller.
             using (Process process = Process.Start(processInfo))
@@ -46,10 +46,10 @@ namespace BelviLix.Plugins.Application.Models
                 {
                     System.Threading.Thread.Sleep(500);
                 }
-                returnNum = process.ExitCode;
+                exitCode = process.ExitCode;
             }
 
-            return returnNum;
+            return exitCode;
         }
     }
 }
