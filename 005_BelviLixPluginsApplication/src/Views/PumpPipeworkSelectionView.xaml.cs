@@ -352,7 +352,7 @@ namespace BelviLix.Plugins.Application.Views
 
                         // Flow
                         SprinklerFlowTextBox = NewTextBox(sizingFlow);
-                        SprinklerFlowTextBox.TextChanged += SprinklerFlowTextBoxCHanged;
+                        SprinklerFlowTextBox.TextChanged += SprinklerFlowTextBoxChanged;
                         Grid.SetColumn(SprinklerFlowTextBox, FlowCol);
                         Grid.SetRow(SprinklerFlowTextBox, SprinklerRow);
                         InputValuesGrid.Children.Add(SprinklerFlowTextBox);
@@ -710,7 +710,7 @@ namespace BelviLix.Plugins.Application.Views
             SetOkButtonState(sender, float.TryParse(HotWaterCirculationPressureTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float pressure));
         }
 
-        private void SprinklerFlowTextBoxCHanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void SprinklerFlowTextBoxChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             SetOkButtonState(sender, float.TryParse(SprinklerFlowTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out float flow));
         }
