@@ -56,7 +56,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                 {
                     return Settings == null ? (float)airDevInst.AirFlow : UnitConverter.LitersPerSecondToTargetUnit((float)airDevInst.AirFlow, Settings.AirFlowUnit.Value);
                 }
-                return Settings == null ? (float)Product.Variants[Product.GetSelectedVariantIndex()].AirFlow : UnitConverter.LitersPerSecondToTargetUnit(Product.Variants[Product.GetSelectedVariantIndex()].AirFlow, Settings.AirFlowUnit.Value);
+                return Settings == null ? Product.Variants[Product.GetSelectedVariantIndex()].AirFlow : UnitConverter.LitersPerSecondToTargetUnit(Product.Variants[Product.GetSelectedVariantIndex()].AirFlow, Settings.AirFlowUnit.Value);
             }
             set
             {
@@ -199,7 +199,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                 {
                     // X and Y are copied from the current position so that only the height
                     // changes.
-                    Instance.Position = new System.Windows.Media.Media3D.Point3D(Instance.Position.X, Instance.Position.Y, (double)value);
+                    Instance.Position = new System.Windows.Media.Media3D.Point3D(Instance.Position.X, Instance.Position.Y, value);
                 }
                 else
                 {
