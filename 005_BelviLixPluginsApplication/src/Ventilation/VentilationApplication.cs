@@ -294,7 +294,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                 {
                     // On platforms other than "MCACA", each returned space takes the level of the
                     // input space with the same Id.
-                    if (platformId != "MCACA")
+                    if (platformId != AutoCad)
                     {
                         space.Level = SpaceProjectIn.SpaceList.Find(room => room.Id == space.Id).Level;
                     }
@@ -310,7 +310,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                     switch (product.Operation)
                     {
                         case ProductInstance.OperationType.Insert:
-                            if (platformId == "MCACA")
+                            if (platformId == AutoCad)
                             {
                                 // On "MCACA", the progress dialog is hidden before placing flow or
                                 // fire dampers.
