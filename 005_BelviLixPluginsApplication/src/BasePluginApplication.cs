@@ -1,4 +1,5 @@
 using BelviLix.Plugins.Models;
+using BelviLix.Plugins.Statistics;
 using BelviLix.Plugins.Updater;
 using BelviLixPluginStatistics;
 using System;
@@ -108,12 +109,12 @@ namespace BelviLix.Plugins.Application
             // records an empty discipline until it is added to one of these checks.
             if (callingClass is Ventilation.VentilationApplication || callingClass is AHU.AhuPluginApplication || callingClass is Hood.HoodApplication)
             {
-                discipline = "Ventilation";
+                discipline = Discipline.Ventilation;
             }
 
             if (callingClass is Shunt.ShuntApplication || callingClass is Pump.PumpApplication)
             {
-                discipline = "Piping";
+                discipline = Discipline.Piping;
             }
 
             PluginStats pluginStat = CreateStatistics(action, platform, platformVersion, productCode, productVariantCode, discipline, productClass, customClass);
