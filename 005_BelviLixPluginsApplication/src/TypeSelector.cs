@@ -20,7 +20,7 @@ namespace BelviLix.Plugins.Application
             if (item is DocumentProperty)
             {
                 // Comparison ignores case, so "PDF" and "pdf" both match. A null Type throws here.
-                if ((item as DocumentProperty).Type.ToLower() == "pdf")    // PDF document
+                if ((item as DocumentProperty).Type.ToLower() == DocumentProperty.PDF)    // PDF document
                 {
                     return this.DocumentTemplate;
                 }
