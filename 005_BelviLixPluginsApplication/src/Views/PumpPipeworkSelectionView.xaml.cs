@@ -217,22 +217,22 @@ namespace BelviLix.Plugins.Application.Views
             InputValuesGrid.Children.Add(newLabelName);
 
             // Set input values
-            float sizingFlow = ViewModel.Platform == "AutoCAD"
+            float sizingFlow = ViewModel.Platform == PlatformSettings.AutoCad
                                     ? UnitConverter.LitersPerSecondToTargetUnit((float)PumpPipeworkData.Flow, flowUnit)
                                     : (float)PumpPipeworkData.Flow;
-            float totalPressureDrop = ViewModel.Platform == "AutoCAD"
+            float totalPressureDrop = ViewModel.Platform == PlatformSettings.AutoCad
                                             ? UnitConverter.PascalsToTargetUnit((float)PumpPipeworkData.PressureDrop, pressureUnit)
                                             : (float)PumpPipeworkData.PressureDrop;
-            float circulationFlow = ViewModel.Platform == "AutoCAD"
+            float circulationFlow = ViewModel.Platform == PlatformSettings.AutoCad
                                     ? UnitConverter.LitersPerSecondToTargetUnit((float)PumpPipeworkData.CirculationFlow, flowUnit)
                                     : (float)PumpPipeworkData.CirculationFlow;
-            float circulationTotalPressureDrop = ViewModel.Platform == "AutoCAD"
+            float circulationTotalPressureDrop = ViewModel.Platform == PlatformSettings.AutoCad
                                                     ? UnitConverter.PascalsToTargetUnit((float)PumpPipeworkData.CirculationPressureDrop, pressureUnit)
                                                     : (float)PumpPipeworkData.CirculationPressureDrop;
-            float systemTemperatureCelsius = ViewModel.Platform == "AutoCAD"
+            float systemTemperatureCelsius = ViewModel.Platform == PlatformSettings.AutoCad
                                                 ? UnitConverter.CelsiusToTargetUnit((float)PumpPipeworkData.SupplyTemp, tempUnit)
                                                 : (float)PumpPipeworkData.SupplyTemp;
-            float circulationSystemTemperatureCelsius = ViewModel.Platform == "AutoCAD"
+            float circulationSystemTemperatureCelsius = ViewModel.Platform == PlatformSettings.AutoCad
                                                             ? UnitConverter.CelsiusToTargetUnit((float)PumpPipeworkData.CirculationSupplyTemp, tempUnit)
                                                             : (float)PumpPipeworkData.CirculationSupplyTemp;
 
