@@ -109,8 +109,7 @@ namespace BelviLix.Plugins
         {
             foreach (var o in lst)
             {
-                I io = (I)(object)o;
-                yield return io;
+                yield return o;
             }
         }
 
