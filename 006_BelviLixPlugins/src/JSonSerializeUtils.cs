@@ -29,8 +29,7 @@ namespace BelviLix.Plugins
         {
             var serializer = new DataContractJsonSerializer(typeof(T));
             MemoryStream memStm = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
-            T returnTObject = (T)serializer.ReadObject(memStm);
-            return returnTObject;
+            return (T)serializer.ReadObject(memStm);
         }
         #endregion
     }

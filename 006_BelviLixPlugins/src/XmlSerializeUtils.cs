@@ -59,12 +59,9 @@ namespace BelviLix.Plugins
 
         public static T DeserializeObject<T>(string xmlContent, Type[] extra_types = null)
         {
-            T ret = default(T);
-            System.IO.Stream xml = null;
-            xml = new MemoryStream(Encoding.UTF8.GetBytes(xmlContent));
+            System.IO.Stream xml = new MemoryStream(Encoding.UTF8.GetBytes(xmlContent));
             XmlSerializer ser = extra_types != null ? new XmlSerializer(typeof(T), extra_types) : new XmlSerializer(typeof(T));
-            ret = (T)ser.Deserialize(xml);
-            return ret;
+            return (T)ser.Deserialize(xml);
         }
 
         /// <summary>
@@ -125,11 +122,10 @@ namespace BelviLix.Plugins
             }
 
 
-            string str2 = xmlData_.Insert(index_of_startTag, "<![CDATA[" + suffix);
+            string withCDataStart = xmlData_.Insert(index_of_startTag, "<![CDATA[" + suffix);
             // Searched in the already modified string, so the offset includes the inserted prefix.
-            int index_of_endTag = str2.IndexOf(xmlElement_.Insert(1, "/"));
-            string ret = str2.Insert(index_of_endTag, "]]>" + suffix);
-            return ret;
+            int index_of_endTag = withCDataStart.IndexOf(xmlElement_.Insert(1, "/"));
+            return withCDataStart.Insert(index_of_endTag, "]]>" + suffix);
         }
 
         #endregion [Methods]
