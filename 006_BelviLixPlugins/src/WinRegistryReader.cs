@@ -16,8 +16,7 @@ namespace BelviLix.Plugins
             using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
             if (regKey != null)
             {
-                string guid = (string)regKey.GetValue(registryValue);
-                return guid;
+                return (string)regKey.GetValue(registryValue);
             }
             return string.Empty;
         }
@@ -31,12 +30,11 @@ namespace BelviLix.Plugins
             try
             {
                 string regPath = @"SOFTWARE\Welvidor Oy\Plugin Manager";
-                using RegistryKey regKeys = Registry.LocalMachine.OpenSubKey(regPath);
+                using RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regPath);
 
-                if (regKeys != null)
+                if (regKey != null)
                 {
-                    var url = regKeys.GetValue("LocationListURL", string.Empty);
-                    return (string)url;
+                    return (string)regKey.GetValue("LocationListURL", string.Empty);
                 }
             }
             catch (Exception e)
@@ -58,17 +56,16 @@ namespace BelviLix.Plugins
             using var appKey = Registry.CurrentUser.OpenSubKey(appPath);
             if (appKey != null)
             {
-                string value1 = (string)appKey.GetValue("CurVer");
-                using var curVerKey = appKey.OpenSubKey(value1);
+                string release = (string)appKey.GetValue("CurVer");
+                using var curVerKey = appKey.OpenSubKey(release);
                 if (curVerKey != null)
                 {
-                    string value2 = (string)curVerKey.GetValue("CurVer");
-                    var regPath = appPath + @"\" + value1 + @"\" + value2 + @"\Applications\" + pluginsRegistrySubKey;
+                    string product = (string)curVerKey.GetValue("CurVer");
+                    var regPath = appPath + @"\" + release + @"\" + product + @"\Applications\" + pluginsRegistrySubKey;
                     using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
                     if (regKey != null)
                     {
-                        string guig = (string)regKey.GetValue("CurrentGuid");
-                        return guig;
+                        return (string)regKey.GetValue("CurrentGuid");
                     }
                 }
             }
@@ -86,11 +83,10 @@ namespace BelviLix.Plugins
             using var regKey = Registry.LocalMachine.OpenSubKey(regPath);
             if (regKey != null)
             {
-                using var regMCCADKey = regKey.OpenSubKey(pluginsRegistrySubKey);
-                if (regMCCADKey != null)
+                using var pluginKey = regKey.OpenSubKey(pluginsRegistrySubKey);
+                if (pluginKey != null)
                 {
-                    string guid = (string)regMCCADKey.GetValue("CurrentGuid");
-                    return guid;
+                    return (string)pluginKey.GetValue("CurrentGuid");
                 }
             }
             return string.Empty;
