@@ -137,8 +137,7 @@ namespace BelviLix.Plugins.Schemas
         private void ValidationEventHandler(object sender, ValidationEventArgs e)
         {
             // Only errors fail validation; warnings, such as an element no schema covers, pass.
-            var error = e.Severity;
-            if(error == XmlSeverityType.Error)
+            if(e.Severity == XmlSeverityType.Error)
             {
                 throw new XmlSchemaValidationException(e.Message);
             }
