@@ -48,8 +48,7 @@ namespace BelviLix.Plugins.Models.AHU
         /// <param name="content">Byte[] array</param>
         public void SetGmModel(byte[] content)
         {
-            string m = Convert.ToBase64String(content);
-            Model = m;
+            Model = Convert.ToBase64String(content);
             // A null array throws in the Base64 conversion before nNodes is touched.
             nNodes = content.Length / GmNodeSize;
         }
