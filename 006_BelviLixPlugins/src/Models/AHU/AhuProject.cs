@@ -167,17 +167,16 @@ namespace BelviLix.Plugins.Models.AHU
                 // the group), not against the parent's name.
                 if (groupName != grp.First().Name)
                 {
-                    XElement X = new XElement(groupName);
-                    X.Add(nodes.ToList());
+                    XElement groupElement = new XElement(groupName);
+                    groupElement.Add(nodes.ToList());
                     var parent = nodes.First().Parent;
                     // Removes the siblings by their current name, so this runs after any renaming,
                     // which keeps the old and new names in step.
                     parent?.Elements(nodes.First().Name).Remove();
-                    parent?.Add(X);
+                    parent?.Add(groupElement);
                 }
             }
-            xmlData = xdoc.ToString();
-            return xmlData;
+            return xdoc.ToString();
         }
 
         /// <summary>
