@@ -196,8 +196,7 @@ namespace BelviLix.Plugins.Models.AHU
             bool equal = true;
             foreach (PluginAhu ahu in Ahus)
             {
-                Predicate<PluginAhu> findPredicate = ahu.Compare;
-                if (project.Ahus.Find(findPredicate) == null)
+                if (project.Ahus.Find(ahu.Compare) == null)
                 {
                     equal = false;
                     break;
