@@ -1194,7 +1194,7 @@ namespace BelviLix.Plugins.QPD
             qpdManager.DeleteDB(fileName);
         }
 
-        public void OpenTempDb<T>(ref T obj)
+        public void OpenTempDb<T>(ref T product)
         {
             try
             {
@@ -1210,25 +1210,25 @@ namespace BelviLix.Plugins.QPD
                 // types. A derived type passed as T is left unchanged.
                 if (typeof(T) == typeof(Shunt))
                 {
-                    Shunt tempShunt = obj as Shunt;
+                    Shunt tempShunt = product as Shunt;
                     if (tempShunt != null)
                         tempShunt.QpdTempFileName = TempQpdFileName;
                 }
                 else if (typeof(T) == typeof(AirDevice))
                 {
-                    AirDevice tempDevice = obj as AirDevice;
+                    AirDevice tempDevice = product as AirDevice;
                     if (tempDevice != null)
                         tempDevice.QpdTempFileName = TempQpdFileName;
                 }
                 else if (typeof(T) == typeof(Hood))
                 {
-                    Hood tempHood = obj as Hood;
+                    Hood tempHood = product as Hood;
                     if (tempHood != null)
                         tempHood.QpdTempFileName = TempQpdFileName;
                 }
                 else if (typeof(T) == typeof(Pump))
                 {
-                   Pump pump = obj as Pump;
+                   Pump pump = product as Pump;
                     if (pump != null)
                         pump.QpdTempFileName = TempQpdFileName;
                 }
