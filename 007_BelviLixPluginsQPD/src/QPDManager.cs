@@ -1052,14 +1052,14 @@ namespace BelviLix.Plugins.QPD
 
         List<ADpCurve> ReadADpCurves()
         {
-            var adlwStructs =
+            var curveStructs =
                 ((Array) qbaseSourceFile.getStructArray((short) 1652, typeof (CaDpCurves)));
-            if (adlwStructs == null)
+            if (curveStructs == null)
                 return null;
             var curveList = new List<ADpCurve>();
-            for (int i = 0; i < adlwStructs.Length; i++)
+            for (int i = 0; i < curveStructs.Length; i++)
             {
-                var block = (CaDpCurves) adlwStructs.GetValue(i);
+                var block = (CaDpCurves) curveStructs.GetValue(i);
                 var curve = new ADpCurve();
                 if (block != null)
                 {
@@ -1488,14 +1488,14 @@ namespace BelviLix.Plugins.QPD
 
         public DpCurve GetDpCurveAttribute()
         {
-            DpCurve pressureCurveIn = new DpCurve();
+            DpCurve pressureCurve = new DpCurve();
             var curveObject = (CDpCurve)qbaseSourceFile.getStruct((short)1651, typeof(CDpCurve));
             if(curveObject != null)
             {
-                pressureCurveIn.FlowRef = curveObject.Qv;
-                pressureCurveIn.DpRef = curveObject.Dp;
+                pressureCurve.FlowRef = curveObject.Qv;
+                pressureCurve.DpRef = curveObject.Dp;
             }
-            return pressureCurveIn;
+            return pressureCurve;
         }
 
         public List<double> GetAttenuationAttribute()
@@ -1523,32 +1523,32 @@ namespace BelviLix.Plugins.QPD
         {
             var soundGenObject = ((Array)qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints)));
 
-            List<QvDpLwPoint> maPoints = new List<QvDpLwPoint>();
+            List<QvDpLwPoint> soundGenList = new List<QvDpLwPoint>();
             // A record without sound generation data gives an empty list.
             if (soundGenObject == null)
             {
-                return maPoints;
+                return soundGenList;
             }
 
-            foreach (CQvDpLwPoints obj in soundGenObject)
+            foreach (CQvDpLwPoints structObject in soundGenObject)
             {
                 QvDpLwPoint point = new QvDpLwPoint()
                 {
-                    Flow = obj.Qv,
-                    Dp = obj.Dp,
-                    Lw63 = obj.Lw63,
-                    Lw125 = obj.Lw125,
-                    Lw250 = obj.Lw250,
-                    Lw500 = obj.Lw500,
-                    Lw1000 = obj.Lw1000,
-                    Lw2000 = obj.Lw2000,
-                    Lw4000 = obj.Lw4000,
-                    Lw8000 = obj.Lw8000
+                    Flow = structObject.Qv,
+                    Dp = structObject.Dp,
+                    Lw63 = structObject.Lw63,
+                    Lw125 = structObject.Lw125,
+                    Lw250 = structObject.Lw250,
+                    Lw500 = structObject.Lw500,
+                    Lw1000 = structObject.Lw1000,
+                    Lw2000 = structObject.Lw2000,
+                    Lw4000 = structObject.Lw4000,
+                    Lw8000 = structObject.Lw8000
                 };
-                maPoints.Add(point);
+                soundGenList.Add(point);
             }
 
-            return maPoints;
+            return soundGenList;
         }
 
         public void CreateLocalDatabaseFileFromStream(MemoryStream stream, string fileName)
@@ -1761,13 +1761,13 @@ namespace BelviLix.Plugins.QPD
         private List<ProductDescription> ReadDescriptions(List<string> languageList)
         {
             var descriptionList = new List<ProductDescription>();
-            foreach (var vDescription in languageList)
+            foreach (var language in languageList)
             {
-                short descrId = MagiQpdLanguageDescriptionId(vDescription);
+                short descrId = MagiQpdLanguageDescriptionId(language);
                 string attrValue = GetDbStringAttributeSilent(qbaseSourceFile, descrId);
                 if (attrValue != string.Empty)
                 {
-                    descriptionList.Add(new ProductDescription {Description = attrValue, Language = vDescription});
+                    descriptionList.Add(new ProductDescription {Description = attrValue, Language = language});
                 }
             }
             return descriptionList.Count == 0 ? null : descriptionList;
@@ -2397,9 +2397,9 @@ namespace BelviLix.Plugins.QPD
         {
             try
             {
-                string id = MagiQpdSrvClassName(className);
+                string partClassName = MagiQpdSrvClassName(className);
                 // An empty or unknown name makes Enum.Parse throw, which returns 0.
-                return (int)Enum.Parse(typeof(MagiQpdSrv.partClassId), id);
+                return (int)Enum.Parse(typeof(MagiQpdSrv.partClassId), partClassName);
             }
             catch (Exception)
             {
