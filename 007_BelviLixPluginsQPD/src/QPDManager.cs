@@ -2331,11 +2331,11 @@ namespace BelviLix.Plugins.QPD
             }
         }
 
-        public static short MagiQpdProductCodeId(string productCode)
+        public static short MagiQpdProductCodeId(string productCodeArea)
         {
             try
             {
-                return (short)GetId<MagiQpd.aid>("ProductCode" + productCode.ToUpper());
+                return (short)GetId<MagiQpd.aid>("ProductCode" + productCodeArea.ToUpper());
             }
             catch (Exception)
             {
@@ -2343,13 +2343,13 @@ namespace BelviLix.Plugins.QPD
             }
         }
 
-        public static short MagiQpdWebLinkId(string webLink)
+        public static short MagiQpdWebLinkId(string marketArea)
         {
             try
             {
                 // The "ALL" area maps to the base attribute name with no suffix.
-                if (webLink.ToUpper() == "ALL") webLink = string.Empty;
-                return (short)GetId<MagiQpd.aid>("qpdWeblink" + webLink.ToUpper());
+                if (marketArea.ToUpper() == "ALL") marketArea = string.Empty;
+                return (short)GetId<MagiQpd.aid>("qpdWeblink" + marketArea.ToUpper());
             }
             catch (Exception)
             {
