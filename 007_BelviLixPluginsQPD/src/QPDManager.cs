@@ -2225,18 +2225,18 @@ namespace BelviLix.Plugins.QPD
 
                 //set pipe connection attribute
                 System.Collections.Generic.Dictionary<string, string> qModelParamsDict = shunt.CreateQModelParamsDictionary(); 
-                string s1;
-                string s2;
-                string s3;
-                string s4;
+                string dnText1;
+                string dnText2;
+                string dnText3;
+                string dnText4;
                 // All four connections share one diameter when "D" is given. Otherwise "D1" to
                 // "D4" must all be present and parse, or the whole record fails.
                 CqpdPipeConnectionInfo[] connInfoArray = new CqpdPipeConnectionInfo[4];
 
-                if(qModelParamsDict.TryGetValue("D", out s1))
+                if(qModelParamsDict.TryGetValue("D", out dnText1))
                 {
                     float dn;
-                    if(float.TryParse(s1, out dn))
+                    if(float.TryParse(dnText1, out dn))
                     {
                         connInfoArray[0] = new CqpdPipeConnectionInfo { connId = 301, dn = dn, functionId = (int)PipeConnFunctID.primSupply, subItemId=101 };
                         connInfoArray[1] = new CqpdPipeConnectionInfo { connId = 302, dn = dn, functionId = (int)PipeConnFunctID.primReturn, subItemId = 101 };
@@ -2248,14 +2248,14 @@ namespace BelviLix.Plugins.QPD
                         throw new System.Exception();
                     }
                 }
-                else if(qModelParamsDict.TryGetValue("D1", out s1) && qModelParamsDict.TryGetValue("D2", out s2) &&
-                        qModelParamsDict.TryGetValue("D3", out s3) && qModelParamsDict.TryGetValue("D4", out s4))
+                else if(qModelParamsDict.TryGetValue("D1", out dnText1) && qModelParamsDict.TryGetValue("D2", out dnText2) &&
+                        qModelParamsDict.TryGetValue("D3", out dnText3) && qModelParamsDict.TryGetValue("D4", out dnText4))
                 {
                     float dn1;
                     float dn2;
                     float dn3;
                     float dn4;
-                    if(float.TryParse(s1, out dn1) && float.TryParse(s2, out dn2) && float.TryParse(s3, out dn3) && float.TryParse(s4, out dn4))
+                    if(float.TryParse(dnText1, out dn1) && float.TryParse(dnText2, out dn2) && float.TryParse(dnText3, out dn3) && float.TryParse(dnText4, out dn4))
                     {
                         connInfoArray[0] = new CqpdPipeConnectionInfo { connId = 301, dn = dn1, functionId = (int)PipeConnFunctID.primSupply, subItemId = 101 };
                         connInfoArray[1] = new CqpdPipeConnectionInfo { connId = 302, dn = dn2, functionId = (int)PipeConnFunctID.primReturn, subItemId = 101 };
