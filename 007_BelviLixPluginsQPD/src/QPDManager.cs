@@ -1053,7 +1053,7 @@ namespace BelviLix.Plugins.QPD
         List<ADpCurve> ReadADpCurves()
         {
             var curveStructs =
-                ((Array) qbaseSourceFile.getStructArray((short) 1652, typeof (CaDpCurves)));
+                qbaseSourceFile.getStructArray((short) 1652, typeof (CaDpCurves));
             if (curveStructs == null)
                 return null;
             var curveList = new List<ADpCurve>();
@@ -1094,7 +1094,7 @@ namespace BelviLix.Plugins.QPD
         private List<QvDpLwPoint> ReadSoundGeneration()
         {
             var structObjects =
-                ((Array)qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints)));
+                qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints));
             if (structObjects == null)
                 return null;
             var soundGenList = new List<QvDpLwPoint>();
@@ -1521,7 +1521,7 @@ namespace BelviLix.Plugins.QPD
 
         public List<QvDpLwPoint> GetSoundGenerationAttribute()
         {
-            var soundGenObject = ((Array)qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints)));
+            var soundGenObject = qbaseSourceFile.getStructArray((short)1653, typeof(CQvDpLwPoints));
 
             List<QvDpLwPoint> soundGenList = new List<QvDpLwPoint>();
             // A record without sound generation data gives an empty list.
