@@ -1424,8 +1424,7 @@ namespace BelviLix.Plugins.QPD
             MemoryStream qmodelStream = new MemoryStream();
             if (FetchEqualRec(classId, recordID))
             {
-                string qmodelId = string.Empty;
-                qmodelId = GetDbStringAttributeSilent(qbaseSourceFile, 1549);
+                string qmodelId = GetDbStringAttributeSilent(qbaseSourceFile, 1549);
                 // As elsewhere, 1549 is preferred and 1525 is used only when 1549 is empty.
                 if (qmodelId == string.Empty)
                 {
