@@ -132,16 +132,16 @@ namespace BelviLix.Plugins.Revit
         /// </summary>
         public static XYZ ConvertFeetToMillimeters(XYZ point)
         {
-            var startPointMillimetersX =
+            var millimetersX =
                 UnitUtils.ConvertFromInternalUnits(point.X, UnitTypeId.Millimeters);
             
-            var startPointMillimetersY =
+            var millimetersY =
                 UnitUtils.ConvertFromInternalUnits(point.Y, UnitTypeId.Millimeters);
             
-            var startPointMillimetersZ =
+            var millimetersZ =
                 UnitUtils.ConvertFromInternalUnits(point.Z, UnitTypeId.Millimeters);
             
-            return new XYZ(startPointMillimetersX, startPointMillimetersY, startPointMillimetersZ);
+            return new XYZ(millimetersX, millimetersY, millimetersZ);
 
         }
         
@@ -150,16 +150,16 @@ namespace BelviLix.Plugins.Revit
         /// </summary>
         public static XYZ ConvertMillimetersToFeet(XYZ point)
         {
-            var startPointMillimetersX =
+            var feetX =
                 UnitUtils.ConvertToInternalUnits(point.X, UnitTypeId.Millimeters);
             
-            var startPointMillimetersY =
+            var feetY =
                 UnitUtils.ConvertToInternalUnits(point.Y, UnitTypeId.Millimeters);
             
-            var startPointMillimetersZ =
+            var feetZ =
                 UnitUtils.ConvertToInternalUnits(point.Z, UnitTypeId.Millimeters);
             
-            return new XYZ(startPointMillimetersX, startPointMillimetersY, startPointMillimetersZ);
+            return new XYZ(feetX, feetY, feetZ);
 
         }
     }
