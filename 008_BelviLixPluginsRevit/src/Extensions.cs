@@ -107,7 +107,7 @@ namespace BelviLix.Plugins.Revit
         /// Finds the element whose UniqueId matches the plugin space. Null is returned when there
         /// is no match, more than one, or the element is not a mechanical space.
         /// </summary>
-        public static Autodesk.Revit.DB.Mechanical.Space ToPluginSpace(this Space pluginSpace, UIDocument uiDocument)
+        public static Autodesk.Revit.DB.Mechanical.Space ToMechanicalSpace(this Space pluginSpace, UIDocument uiDocument)
         {
             try
             {
