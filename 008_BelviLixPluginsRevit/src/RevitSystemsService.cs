@@ -28,25 +28,25 @@ namespace BelviLix.Plugins.Revit
             {
                 // Every ventilation system is mapped with FlowDirectionType.In, whatever its air
                 // direction.
-                var brancehd = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.SupplyAir,
+                var ewaSystemType = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.SupplyAir,
                     FlowDirectionType.In);
                 // Ventilation records use the shorter constructor, with no element id, temperature
                 // or density.
-                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, brancehd, string.Empty));
+                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, ewaSystemType, string.Empty));
             }
 
             foreach (MechanicalSystem s in extractAirElements)
             {
-                var brancehd = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.ReturnAir,
+                var ewaSystemType = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.ReturnAir,
                     FlowDirectionType.In);
-                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, brancehd, string.Empty));
+                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, ewaSystemType, string.Empty));
             }
 
             foreach (MechanicalSystem s in exhaustAirElements)
             {
-                var brancehd = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.ExhaustAir,
+                var ewaSystemType = SystemTypeConverter.ConvertDuctSystemTypeToEWASystemType(DuctSystemType.ExhaustAir,
                     FlowDirectionType.In);
-                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, brancehd, string.Empty));
+                systemList.Add(new BelviLixProjectSystem(s.UniqueId, s.Name, ewaSystemType, string.Empty));
             }
 
             return systemList;

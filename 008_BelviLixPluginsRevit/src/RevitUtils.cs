@@ -347,17 +347,17 @@ namespace BelviLix.Plugins.Revit
 
                         if (setComparisonResult == SetComparisonResult.Overlap)
                         {
-                            var overlapping = false;
+                            var atEndPoint = false;
                             foreach (var endPoint in endPoints)
                             {
                                 if (endPoint.DistanceTo(intersectionPoint) < 0.0001)
                                 {
-                                    overlapping = true;
+                                    atEndPoint = true;
                                     break;
                                 }
                             }
 
-                            if (!overlapping)
+                            if (!atEndPoint)
                                 return true;
                         }
                     }
