@@ -118,7 +118,7 @@ namespace BelviLix.Plugins.Revit
                     // is reused and the empty transaction is rolled back, so the family is never
                     // loaded twice.
                     var existingConnectorFamilies =
-                        RevitUtils.GetFamilyInstancesWithName(RevitDoc,
+                        RevitUtils.GetFamiliesWithName(RevitDoc,
                             Path.GetFileNameWithoutExtension(connectorFamily.ConnectorFamilyFileName)).ToList();
                     if (existingConnectorFamilies.Any())
                     {
@@ -153,7 +153,7 @@ namespace BelviLix.Plugins.Revit
             // class id; a same-named family of another class leaves RfaName unchanged.
             if (ContainsSameClassId(RfaName))
             {
-                string i;
+                string candidateName;
                 var counter = 1;
                 do
                 {
@@ -162,10 +162,10 @@ namespace BelviLix.Plugins.Revit
                     // only the number, so "Pump_" becomes "Pump_0001", not "Pump__0001". The
                     // counter is formatted to four digits, so past 9999 the suffix simply grows
                     // wider.
-                    i = $"{(RfaName.EndsWith("_") ? $"{RfaName}{counter++.ToString("0000")}" : $"{RfaName}_{counter++.ToString("0000")}")}";
-                } while (ContainsSameClassId(i));
+                    candidateName = $"{(RfaName.EndsWith("_") ? $"{RfaName}{counter++.ToString("0000")}" : $"{RfaName}_{counter++.ToString("0000")}")}";
+                } while (ContainsSameClassId(candidateName));
 
-                RfaName = i;
+                RfaName = candidateName;
             }
         }
 
@@ -508,12 +508,12 @@ namespace BelviLix.Plugins.Revit
                         UnitUtils.ConvertToInternalUnits(stub.Position.X, UnitTypeId.Millimeters),
                         UnitUtils.ConvertToInternalUnits(stub.Position.Y, UnitTypeId.Millimeters),
                         UnitUtils.ConvertToInternalUnits(stub.Position.Z, UnitTypeId.Millimeters));
-                    var connecterLocation = new XYZ(
+                    var connectorLocation = new XYZ(
                         pointInstanceLocation.Point.X + location.X,
                         pointInstanceLocation.Point.Y + location.Y,
                         pointInstanceLocation.Point.Z + location.Z - level.ProjectElevation);
 
-                    var instance = RevitDoc.NewFamilyInstance(connecterLocation, familySymbol, level, StructuralType.NonStructural);
+                    var instance = RevitDoc.NewFamilyInstance(connectorLocation, familySymbol, level, StructuralType.NonStructural);
                     // The diameter is set only for shape id 0; other shapes keep the family's
                     // default size.
                     if (stub.ShapeID == 0)
@@ -593,15 +593,15 @@ namespace BelviLix.Plugins.Revit
 
         private bool ContainsSameClassId(string rfaName)
         {
-            var existingInstances = RevitUtils.GetFamilyInstancesWithName(RevitDoc, rfaName).ToList();
-            if (!existingInstances.Any())
+            var existingFamilies = RevitUtils.GetFamiliesWithName(RevitDoc, rfaName).ToList();
+            if (!existingFamilies.Any())
             {
                 return false;
             }
 
-            foreach (var instance in existingInstances)
+            foreach (var family in existingFamilies)
             {
-                foreach (var familySymbolId in instance.GetFamilySymbolIds())
+                foreach (var familySymbolId in family.GetFamilySymbolIds())
                 {
                     // Every symbol of every matching family is checked, and the first symbol with
                     // the same class id ends the search.

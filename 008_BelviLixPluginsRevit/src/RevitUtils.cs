@@ -721,10 +721,10 @@ namespace BelviLix.Plugins.Revit
         }
 
         /// <summary>
-        /// Despite what the name suggests, this returns Family elements whose name matches
-        /// case-insensitively. The query is lazy, so it runs again on each enumeration.
+        /// Returns Family elements whose name matches case-insensitively. The query is lazy, so it
+        /// runs again on each enumeration.
         /// </summary>
-        public static IEnumerable<Family> GetFamilyInstancesWithName(Document document, string familyName)
+        public static IEnumerable<Family> GetFamiliesWithName(Document document, string familyName)
         {
             return from Family family in new FilteredElementCollector(document).WherePasses(new ElementClassFilter(typeof(Family)))
                    where family.Name.ToLower().Equals(familyName.ToLower())
