@@ -505,7 +505,7 @@ namespace BelviLix.Plugins.Revit
             string templatesFolder = Path.Combine(currentDir, "FamilyTemplates");
 
             //Create an instance of the class handling all communications with the RX database
-            CFamilyCreator dld = new CFamilyCreator(app, uiDoc.Document, templatesFolder);
+            CFamilyCreator familyCreator = new CFamilyCreator(app, uiDoc.Document, templatesFolder);
 
             /*
              *Check RightV
@@ -533,7 +533,7 @@ namespace BelviLix.Plugins.Revit
             //  0: All  products were created correctly
             //  1: Some (not all) products were created correctly
             //  2: No products were created
-            COperationResult res = dld.CreateFamily(productSettings, transaction, ref familySymbol);
+            COperationResult res = familyCreator.CreateFamily(productSettings, transaction, ref familySymbol);
             // Only a complete failure rolls back. A partial result (code 1) still counts as
             // success, with whatever families were created.
             if (res.result == COperationResult.ResultType.rtNoRxCreated)
@@ -602,7 +602,7 @@ namespace BelviLix.Plugins.Revit
             string templatesFolder = Path.Combine(currentDir, "FamilyTemplates");
 
             //Create an instance of the class handling all communications with the RX database
-            CFamilyCreator dld = new CFamilyCreator(app, uiDoc.Document, templatesFolder);
+            CFamilyCreator familyCreator = new CFamilyCreator(app, uiDoc.Document, templatesFolder);
             COperationResult res = null;
 
             foreach (AirDeviceVariant variant in device.Variants)
@@ -618,7 +618,7 @@ namespace BelviLix.Plugins.Revit
 
                 // familySymbol is overwritten on every pass and ends as the last variant created.
                 // The selected variant's symbol is kept separately for placement.
-                res = dld.CreateFamily(productSettings, transaction, ref familySymbol);
+                res = familyCreator.CreateFamily(productSettings, transaction, ref familySymbol);
 
                 // A variant that fails stops the loop. Variants created before it stay in the
                 // transaction until the rollback below.
@@ -657,14 +657,14 @@ namespace BelviLix.Plugins.Revit
             {
                 t.Start();
 
-                foreach (FamilyInstance i in instances.Where(e => e is FamilyInstance).Cast<FamilyInstance>())
+                foreach (FamilyInstance instance in instances.Where(e => e is FamilyInstance).Cast<FamilyInstance>())
                 {
                     /* Offset inställningen sker med parameteren 'Offset from host layer' */
-                    if (i != null)
+                    if (instance != null)
                     {
                         int ductConnectorCount = 0;
                         List<Connector> connectors = new List<Connector>();
-                        foreach (var connector in i.MEPModel.ConnectorManager.Connectors.Cast<Connector>())
+                        foreach (var connector in instance.MEPModel.ConnectorManager.Connectors.Cast<Connector>())
                         {
                             if (connector.Domain == Domain.DomainHvac)
                             {
@@ -681,7 +681,7 @@ namespace BelviLix.Plugins.Revit
 
                         // The offset is written only while none of the air connectors is
                         // connected. A placed unit that is already hooked up keeps its height.
-                        if (connectors.TrueForAll(c => !c.IsConnected) && !i.SetOffset(offset))
+                        if (connectors.TrueForAll(c => !c.IsConnected) && !instance.SetOffset(offset))
                         {
                             throw new Exception();
                         }
@@ -690,7 +690,7 @@ namespace BelviLix.Plugins.Revit
                         if (ductConnectorCount > 0)
                         {
                             /* Sätt Air Flow */
-                            if (!i.SetAirFlow(airFlow))
+                            if (!instance.SetAirFlow(airFlow))
                             {
                                 throw new Exception();
                             }
@@ -703,7 +703,7 @@ namespace BelviLix.Plugins.Revit
                                 // Index 3 of the loss-method list is assumed to be the
                                 // user-defined method named in the comment above. If the list
                                 // order changes, a different method gets set.
-                                if (!i.SetDuctFittingLossMethod(lossMethods[3].id.ToString()))
+                                if (!instance.SetDuctFittingLossMethod(lossMethods[3].id.ToString()))
                                 {
                                     throw new Exception();
                                 }
@@ -713,7 +713,7 @@ namespace BelviLix.Plugins.Revit
                                 // against.
                                 if (connectors.TrueForAll(c => c.IsConnected))
                                 {
-                                    ValidateWorkingPoint(i);
+                                    ValidateWorkingPoint(instance);
                                 }
                             }
                         }
@@ -731,11 +731,11 @@ namespace BelviLix.Plugins.Revit
                             {
                                 if (beamInst == null) // is placed from database
                                 {
-                                    HandlePowerAndPipeFlowParams(i, device);
+                                    HandlePowerAndPipeFlowParams(instance, device);
                                 }
                                 else // is placed from instance
                                 {
-                                    HandlePowerAndPipeFlowParams(i, beamInst);
+                                    HandlePowerAndPipeFlowParams(instance, beamInst);
                                 }
                             }
                         }
@@ -772,11 +772,11 @@ namespace BelviLix.Plugins.Revit
 
                         // The serialized device is stored on the family, not on the instance.
                         // Classes not listed leave an empty string stored.
-                        RevitUtils.SetElementMetaData(i.Symbol.Family, CustomerSpecificData.XRecordVariableName, converted);
+                        RevitUtils.SetElementMetaData(instance.Symbol.Family, CustomerSpecificData.XRecordVariableName, converted);
                         string additionalParamsAsXmlString =
                             XmlSerializeUtils.SerializeObject(device.GetVariantById(variantId).AdditionalProperties);
                         string dataKey = RevitUtils.GetElementDataKeyForAdditionalParams();
-                        RevitUtils.SetElementMetaData(i.Symbol.Family, dataKey, additionalParamsAsXmlString);
+                        RevitUtils.SetElementMetaData(instance.Symbol.Family, dataKey, additionalParamsAsXmlString);
                     }
                 }
 
@@ -790,7 +790,7 @@ namespace BelviLix.Plugins.Revit
             {
                 t.Start();
 
-                foreach (FamilyInstance i in instances)
+                foreach (FamilyInstance instance in instances)
                 {
                     if (device != null)
                     {
@@ -805,9 +805,9 @@ namespace BelviLix.Plugins.Revit
                                 break;
                         }
 
-                        RevitUtils.SetElementMetaData(i.Symbol.Family, CustomerSpecificData.XRecordVariableName, converted);
+                        RevitUtils.SetElementMetaData(instance.Symbol.Family, CustomerSpecificData.XRecordVariableName, converted);
 
-                        i.SetNamedParameter("MC_D", (int)device.AirDeviceDimData.D1, UnitTypeId.Millimeters);
+                        instance.SetNamedParameter("MC_D", (int)device.AirDeviceDimData.D1, UnitTypeId.Millimeters);
                     }
                 }
 
@@ -1274,12 +1274,12 @@ namespace BelviLix.Plugins.Revit
                     transaction.Start();
 
                     XYZ connectionDirection = connectionInModel.Direction.ToXYZ();
-                    // dc is a right angle. The two checks below flip the rotation by pi when the
+                    // The two checks below flip the rotation by pi when the
                     // port direction lies more than 90 degrees from the reference axis, because
                     // AngleTo only returns angles from 0 to pi and so carries no sign.
-                    const double dc = Math.PI * 0.5; // Math.PI/2
+                    const double rightAngle = Math.PI * 0.5; // Math.PI/2
                     double rotateAroundZAxis = connectionDirection.AngleTo(XYZ.BasisX);
-                    if (connectionDirection.AngleTo(XYZ.BasisY * -1) > dc)
+                    if (connectionDirection.AngleTo(XYZ.BasisY * -1) > rightAngle)
                     {
                         rotateAroundZAxis += Math.PI;
                     }
@@ -1287,7 +1287,7 @@ namespace BelviLix.Plugins.Revit
                     // changes the resulting orientation, because rotations do not commute.
                     CInstanceCreator.rotateInstance(extraConnectionInstance, XYZ.BasisZ, rotateAroundZAxis);
                     double rotateAroundXAxis = connectionDirection.AngleTo(XYZ.BasisY);
-                    if (connectionDirection.AngleTo(XYZ.BasisY) > dc)
+                    if (connectionDirection.AngleTo(XYZ.BasisY) > rightAngle)
                     {
                         rotateAroundXAxis += Math.PI;
                     }
@@ -1442,25 +1442,25 @@ namespace BelviLix.Plugins.Revit
             // turn until a name is either unused or already belongs to the same part class.
             if (!ValidateRfaFileName())
             {
-                bool newNameOk = true;
+                bool keepSearching = true;
                 int index = 1;
-                string rfaNameNoCollision;
+                string baseRfaName;
 
-                while (newNameOk)
+                while (keepSearching)
                 {
-                    rfaNameNoCollision = rfaName;
+                    baseRfaName = rfaName;
                     // The separator is chosen by looking at the base name. With rfaName "ABC", the
                     // tries are "ABC_0001", "ABC_0002" and so on; a base name "ABC_" gets only the
                     // number, so its tries are "ABC_0001", "ABC_0002" and so on as well.
-                    if (rfaNameNoCollision.Substring(rfaNameNoCollision.Length - 1) == "_")
+                    if (baseRfaName.Substring(baseRfaName.Length - 1) == "_")
                     {
                         // The "0000" format pads the index to four digits, so index 7 becomes
                         // "0007". Index 10000 simply grows to five digits.
-                        newRfaName = string.Format("{0}{1}", rfaNameNoCollision, index.ToString("0000"));
+                        newRfaName = string.Format("{0}{1}", baseRfaName, index.ToString("0000"));
                     }
                     else
                     {
-                        newRfaName = string.Format("{0}_{1}", rfaNameNoCollision, index.ToString("0000"));
+                        newRfaName = string.Format("{0}_{1}", baseRfaName, index.ToString("0000"));
                     }
 
                     index++;
@@ -1479,24 +1479,24 @@ namespace BelviLix.Plugins.Revit
                         {
                             foreach (ElementId id in family.GetFamilySymbolIds())
                             {
-                                CElementParameters e = new CElementParameters(uiDoc.Document.GetElement(id));
+                                CElementParameters parameters = new CElementParameters(uiDoc.Document.GetElement(id));
                                 int classId = 0;
                                 // The value -103001 is the parameter key the part class id is read
                                 // from. If the parameter is absent, classId stays 0 and is
                                 // compared as 0.
-                                e.tryGetValue(-103001, ref classId);
+                                parameters.tryGetValue(-103001, ref classId);
                                 // If the class id is this, there is already a product with the same product code in
                                 // a previous version of the same product class. Then it is ok to overwrite that product.
                                 if (classId == partClassId)
                                 {
-                                    newNameOk = false;
+                                    keepSearching = false;
                                 }
                             }
                         }
                     }
                     else
                     {
-                        newNameOk = false;
+                        keepSearching = false;
                     }
                 }
             }
@@ -1521,9 +1521,9 @@ namespace BelviLix.Plugins.Revit
                 {
                     foreach (ElementId id in f.GetFamilySymbolIds())
                     {
-                        CElementParameters e = new CElementParameters(uiDoc.Document.GetElement(id));
+                        CElementParameters parameters = new CElementParameters(uiDoc.Document.GetElement(id));
                         int classId = 0;
-                        e.tryGetValue(-103001, ref classId);
+                        parameters.tryGetValue(-103001, ref classId);
                         // If the class id is not this, there is a product with the same product code in
                         // a different product class. Then it is not ok to overwrite that product or part class.
                         if (classId != partClassId)
