@@ -34,7 +34,7 @@ namespace BelviLix.Plugins.Revit.Hood
 		/// startup.
 		/// </summary>
 		private Autodesk.Revit.ApplicationServices.Application revitApp;
-		private UIDocument revitDoc;
+		private UIDocument revitUiDoc;
 		private RibbonApplication ribbonApplication;
         private HoodRevitService revitService;
 
@@ -73,11 +73,11 @@ namespace BelviLix.Plugins.Revit.Hood
 		public int InitCommand(ExternalCommandData commandData)
 		{
 			revitApp = commandData.Application.Application;
-			revitDoc = commandData.Application.ActiveUIDocument;
+			revitUiDoc = commandData.Application.ActiveUIDocument;
             revitService = HoodApplication.HoodService as HoodRevitService;
             if (revitService != null)
             {
-                revitService.Initialize(revitApp, revitDoc);
+                revitService.Initialize(revitApp, revitUiDoc);
             }
 			return (int)Result.Succeeded;
 		}
@@ -124,7 +124,7 @@ namespace BelviLix.Plugins.Revit.Hood
 		/// </summary>
 		public void CommandInsert(Version pluginVersion)
 		{
-			if (RevitUtils.CheckValidRevitView(CustomerSpecificData.ApplicationName, revitDoc))
+			if (RevitUtils.CheckValidRevitView(CustomerSpecificData.ApplicationName, revitUiDoc))
 			{
 				var extractSystems = new Dictionary<int, string>();
 				var supplySystems = new Dictionary<int, string>();
@@ -160,8 +160,8 @@ namespace BelviLix.Plugins.Revit.Hood
 		/// <param name="extractSystems"></param>
 		private void GetHoodSystems(ref Dictionary<int, string> supplySystems, ref Dictionary<int, string> extractSystems)
 		{
-			List<MechanicalSystem> supply = revitDoc.Document.MechanicalSystems(DuctSystemType.SupplyAir);
-			List<MechanicalSystem> extract = revitDoc.Document.MechanicalSystems(DuctSystemType.ReturnAir);
+			List<MechanicalSystem> supply = revitUiDoc.Document.MechanicalSystems(DuctSystemType.SupplyAir);
+			List<MechanicalSystem> extract = revitUiDoc.Document.MechanicalSystems(DuctSystemType.ReturnAir);
 			foreach (MechanicalSystem ms in supply)
 			{
 				supplySystems.Add(ms.Id.IntegerValue, ms.Name);
@@ -379,10 +379,10 @@ namespace BelviLix.Plugins.Revit.Hood
         private readonly UIDocument uiDoc;
         private FamilySymbol familySymbol;
 
-        public HoodFrameToRevit(Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitDoc, double bottomOffset, int width, int depth, int height)
+        public HoodFrameToRevit(Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitUiDoc, double bottomOffset, int width, int depth, int height)
         {
             this.app = revitApp;
-            this.uiDoc = revitDoc;
+            this.uiDoc = revitUiDoc;
             this.bottomOffset = bottomOffset;
             this.width = width;
             this.depth = depth;
@@ -508,8 +508,8 @@ namespace BelviLix.Plugins.Revit.Hood
             {
                 if (familySymbol != null)
                 {
-                    var placeInstances = new Welvidor.RevitCommonUtils.CInstanceCreator(app, uiDoc, familySymbol);
-                    instances = placeInstances.placeInstances();
+                    var instanceCreator = new Welvidor.RevitCommonUtils.CInstanceCreator(app, uiDoc, familySymbol);
+                    instances = instanceCreator.placeInstances();
                     if (instances != null && instances.Count > 0)
                     {
                         SetInstanceParams(instances);

@@ -116,14 +116,14 @@ namespace BelviLix.Plugins.Revit.Hood
         /// </summary>
         public override void SetFamilyInstanceParams()
         {
-            var isValueSet2 = FamilyInstances.Last().SetOffset(hood.TopOffset, null);
-            if (!isValueSet2)
+            var isOffsetSet = FamilyInstances.Last().SetOffset(hood.TopOffset, null);
+            if (!isOffsetSet)
             {
                 throw new Exception();
             }
 
-            var isValueSet = FamilyInstances.Last().SetAirFlow(airFlow, null);
-            if (!isValueSet)
+            var isAirFlowSet = FamilyInstances.Last().SetAirFlow(airFlow, null);
+            if (!isAirFlowSet)
             {
                 throw new Exception();
             }
