@@ -172,7 +172,7 @@ namespace BelviLix.Plugins.Revit.Shunt
             SystemSelectionDialogRevit selectionDialog = new SystemSelectionDialogRevit(base.CustomerData.ApplicationName, systems1, systems2);
             // ShowDialog returns a nullable bool, so "== true" treats both false and null as not
             // accepted.
-            if (((System.Windows.Window)selectionDialog).ShowDialog() == true)
+            if (selectionDialog.ShowDialog() == true)
             {
                 selectedSystemIds.Add(selectionDialog.SupplySystemId);
                 selectedSystemIds.Add(selectionDialog.ReturnSystemId);
