@@ -172,8 +172,8 @@ namespace BelviLix.Plugins.Revit.Device
                     pt.RollBack();
 
                     // Place symbols / instances
-                    Welvidor.RevitCommonUtils.CInstanceCreator revitInstance = new Welvidor.RevitCommonUtils.CInstanceCreator(this.RvtApp, UiDoc, revitFamSym);
-                    resultList = revitInstance.placeInstances();
+                    Welvidor.RevitCommonUtils.CInstanceCreator instanceCreator = new Welvidor.RevitCommonUtils.CInstanceCreator(this.RvtApp, UiDoc, revitFamSym);
+                    resultList = instanceCreator.placeInstances();
                 }
 
                 if (resultList != null && resultList.Count > 0)
@@ -190,7 +190,7 @@ namespace BelviLix.Plugins.Revit.Device
 
 
                             // Specific for exhaust from room
-                            if (insertedElem.Category.Id.IntegerValue == -2008013)
+                            if (insertedElem.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctTerminal)
                             {
                                 devInstParams.setValue(BuiltInParameter.RBS_DUCT_FLOW_PARAM, airflow, UnitTypeId.LitersPerSecond);
                             }
@@ -540,7 +540,7 @@ namespace BelviLix.Plugins.Revit.Device
             {
                 if (refedSilenceConn.ConnectorType == ConnectorType.End)
                 {
-                    if (refedSilenceConn.Owner.Category.Id.IntegerValue == -2008000)    // DuctCurves
+                    if (refedSilenceConn.Owner.Category.Id.IntegerValue == (int)BuiltInCategory.OST_DuctCurves)    // DuctCurves
                     {
                         return refedSilenceConn;
                     }
@@ -563,7 +563,7 @@ namespace BelviLix.Plugins.Revit.Device
                                         if (flexRefConn.Owner.Id.IntegerValue == connector.Owner.Id.IntegerValue)
                                             continue;
 
-                                        if (flexRefConn.Owner.Category.Id.IntegerValue != -2008000)//  DuctCurves
+                                        if (flexRefConn.Owner.Category.Id.IntegerValue != (int)BuiltInCategory.OST_DuctCurves)//  DuctCurves
                                             continue;
 
                                         return flexRefConn;
@@ -584,7 +584,7 @@ namespace BelviLix.Plugins.Revit.Device
         /// </summary>
         private bool IsBendSilencer(FamilySymbol familySymbol)
         {
-            if (familySymbol.Category.Id.IntegerValue != -2008016)  // DuctAccessory
+            if (familySymbol.Category.Id.IntegerValue != (int)BuiltInCategory.OST_DuctAccessory)  // DuctAccessory
                 return false;
 
             familySymbol.Activate();
@@ -600,10 +600,10 @@ namespace BelviLix.Plugins.Revit.Device
 
             // A near-zero cross product means the two end directions are parallel, so the
             // accessory is straight.
-            XYZ translation = connList[0].CoordinateSystem.BasisZ.CrossProduct(connList[1].CoordinateSystem.BasisZ);
+            XYZ normal = connList[0].CoordinateSystem.BasisZ.CrossProduct(connList[1].CoordinateSystem.BasisZ);
 
             // On this early return the probe instance is not deleted.
-            if (translation.GetLength() < 0.0001)   // is the normal zero
+            if (normal.GetLength() < 0.0001)   // is the normal zero
                 return false;
 
             familySymbol.Document.Delete(symbolInstance.Id);
@@ -614,7 +614,7 @@ namespace BelviLix.Plugins.Revit.Device
         private bool CreateXmlForFamilyCreator(MemoryStream xmlStream)
         {
             string content_dir = InstallationInfo.GetInstance().GetInstallationDirectory() + "\\";
-            string content_dir2 = Utils.GetApplicationTempPath(CustomerData.ApplicationName);
+            string applicationTempPath = Utils.GetApplicationTempPath(CustomerData.ApplicationName);
 
             string dbFileAllowingEverything = content_dir;
             string family_dir = content_dir + "FamilyTemplates";
@@ -647,7 +647,7 @@ namespace BelviLix.Plugins.Revit.Device
             {
                 xmlObj.insertStringValue("QPDClass/Name", qpdClassName);
                 xmlObj.insertStringValue("ProductID", productId);
-                xmlObj.insertStringValue("QPD/Filename", content_dir2 + DatabaseFileName);
+                xmlObj.insertStringValue("QPD/Filename", applicationTempPath + DatabaseFileName);
                 xmlObj.insertStringValue("DDQ/Filename", dbFileAllowingEverything + DictionaryFileName);
                 xmlObj.insertStringValue("TemplateFolder", family_dir);
                 xmlObj.insertStringValue("Application/Name", CustomerData.ApplicationName);
