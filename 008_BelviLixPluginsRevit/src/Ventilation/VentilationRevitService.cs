@@ -184,9 +184,9 @@ namespace BelviLix.Plugins.Revit.Ventilation
             {
                 // Every failure ends in a message box, the removal of the temp database and a null
                 // return.
-                string placeHolder = BelviLixLoaded ? "BelviLix" : "Revit";
+                string platform = BelviLixLoaded ? "BelviLix" : "Revit";
                 MessageBox.Show(
-                    $"Cannot insert device to {placeHolder} project.{Environment.NewLine}{ex.Message}",
+                    $"Cannot insert device to {platform} project.{Environment.NewLine}{ex.Message}",
                     "Air device insert operation",
                     MessageBoxButton.OK,
                     MessageBoxImage.Hand);
@@ -235,11 +235,11 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 {
                     // Get element based on filter from user.
                     var customerData = CustomerSpecificData;
-                    var sizingData = new DeviceSelection(uiDocument);
+                    var selection = new DeviceSelection(uiDocument);
                     var filter = new AirDeviceFilter(customerData.XRecordVariableName, 2);
 
                     // Ask user to select Air device from Revit project.
-                    var selectedElement = sizingData.SelectDevice("Select product:", filter);
+                    var selectedElement = selection.SelectDevice("Select product:", filter);
                     var familyInstance = selectedElement as FamilyInstance;
 
                     var metaData = string.Empty;
@@ -287,12 +287,12 @@ namespace BelviLix.Plugins.Revit.Ventilation
                 // Handle case where manufacture product
                 if (Models.CustomerData.CustomerSpecificData.IsDBProductSupportedByPlugin(manufacturer, magiClass))
                 {
-                    string manufacturerArticleNumber = string.Empty;
-                    revitParams.tryGetValue("magiProductId", ref manufacturerArticleNumber);
+                    string magiProductId = string.Empty;
+                    revitParams.tryGetValue("magiProductId", ref magiProductId);
 
                     // The article number from Revit is mapped to the maker's own number through
                     // the cloud; an empty answer means the product is unknown.
-                    var manufArticleNumber = connectionModule.CloudGetManufacturerArticleNumber(manufacturerArticleNumber, magiPartTypeId);
+                    var manufArticleNumber = connectionModule.CloudGetManufacturerArticleNumber(magiProductId, magiPartTypeId);
                     if (string.IsNullOrEmpty(manufArticleNumber))
                         return null;
 
@@ -327,7 +327,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                         device.ID = productData.productFamilyId;
 
                         // Setup variant
-                        variant.ID = manufacturerArticleNumber;
+                        variant.ID = magiProductId;
                         variant.ManufArticleNumber = manufArticleNumber;
                         variant.ProductCodes = new List<ProductCode>();
                         // The family name is the fallback product code, and it is replaced when
@@ -456,7 +456,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
         private void ProductToBelviLix(AirDevice airDevice)
         {
             // Get class type by class name
-            var cId = QPDManager.MagiQpdSrvClassId(airDevice.Class);
+            var classId = QPDManager.MagiQpdSrvClassId(airDevice.Class);
 
             // Call Add product to dataset
             // new guid appears if an exists in the database
@@ -467,7 +467,7 @@ namespace BelviLix.Plugins.Revit.Ventilation
                     variantId = airDevice.ID;
                 var addProductResult = magiRevClient.Api.ProductManagement.AddProductToDataset(
                     airDevice.QpdMemoryStream,
-                    cId, airDevice.DeviceType, ref variantId);
+                    classId, airDevice.DeviceType, ref variantId);
 
                 if (VerifyBelviLixApiResult(addProductResult))
                 {
@@ -478,20 +478,20 @@ namespace BelviLix.Plugins.Revit.Ventilation
                     try
                     {
                         updater.Register(uiDocument.Document, RevitUtils.GetBuiltInCategory(airDevice.Class));
-                        var startCode = magiRevClient.Api.ProductManagement.StartProductInstallation(cId, variantId);
+                        var startCode = magiRevClient.Api.ProductManagement.StartProductInstallation(classId, variantId);
                         // Only an invalid class or an unknown status throws here; an invalid
                         // stream returns false and installation goes on.
                         VerifyBelviLixApiResult(startCode);
 
-                        var getCollectedElements = updater.GetCollectedElements();
+                        var collectedElements = updater.GetCollectedElements();
 
-                        StoreProductElementData(airDevice, getCollectedElements);
+                        StoreProductElementData(airDevice, collectedElements);
 
                         var productToRevit = new ProductToRevit(CustomerSpecificData.ApplicationName, RevitApp, uiDocument, airDevice.QpdMemoryStream, airDevice);
-                        foreach (FamilyInstance getCollectedElement in getCollectedElements)
+                        foreach (FamilyInstance collectedElement in collectedElements)
                         {
                             var product = airDevice.Variants[airDevice.GetSelectedVariantIndex()];
-                            productToRevit.AddAdditionalParameters(getCollectedElement.Symbol.Family, product.AdditionalProperties, product.AirFlow, product.PressureDrop);
+                            productToRevit.AddAdditionalParameters(collectedElement.Symbol.Family, product.AdditionalProperties, product.AirFlow, product.PressureDrop);
                         }
                     }
                     catch (Exception e)
