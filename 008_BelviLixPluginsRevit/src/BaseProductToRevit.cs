@@ -518,7 +518,7 @@ namespace BelviLix.Plugins.Revit
                     // default size.
                     if (stub.ShapeID == 0)
                     {
-                        instance.SetNamedParameter("MC_D", stub.Diameter, UnitTypeId.Millimeters);
+                        instance.SetNamedParameter(ParameterExtensions.ParamMcDiameter, stub.Diameter, UnitTypeId.Millimeters);
                     }
 
                     createConnectorFamilyInstanceTransaction.Commit();

@@ -418,7 +418,7 @@ namespace BelviLix.Plugins.Revit
                                 // Missing parameters are created as text parameters, so every
                                 // additional property value is stored as a string.
                                 FamilyParameter param = familyDoc.FamilyManager.get_Parameter(item.Item) ??
-                                                    familyDoc.FamilyManager.AddPluginParameter(item.Item, "INVALID", "Text", true);
+                                                    familyDoc.FamilyManager.AddPluginParameter(item.Item, ParameterExtensions.GroupInvalid, ParameterExtensions.TypeText, true);
                                 familyDoc.FamilyManager.Set(param, item.Value);
                             }
                         }
@@ -434,7 +434,7 @@ namespace BelviLix.Plugins.Revit
                         if (!McRevApiClient.ApiAccessGranted)
                         {
                             FamilyParameter familyParam = familyDoc.FamilyManager.get_Parameter(FlowWarningName) ?? 
-                                familyDoc.FamilyManager.AddPluginParameter(FlowWarningName, "PG_MECHANICAL_AIRFLOW", "Text", true);
+                                familyDoc.FamilyManager.AddPluginParameter(FlowWarningName, ParameterExtensions.GroupMechanicalAirflow, ParameterExtensions.TypeText, true);
                             familyDoc.FamilyManager.Set(familyParam, Resources.FlowWarning);
                         }
 
@@ -807,7 +807,7 @@ namespace BelviLix.Plugins.Revit
 
                         RevitUtils.SetElementMetaData(instance.Symbol.Family, CustomerSpecificData.XRecordVariableName, converted);
 
-                        instance.SetNamedParameter("MC_D", (int)device.AirDeviceDimData.D1, UnitTypeId.Millimeters);
+                        instance.SetNamedParameter(ParameterExtensions.ParamMcDiameter, (int)device.AirDeviceDimData.D1, UnitTypeId.Millimeters);
                     }
                 }
 
@@ -825,12 +825,12 @@ namespace BelviLix.Plugins.Revit
             {
                 // user wants that the Ventilation Pressure Drop is shown in the revit family window - so it can be seen afterwards
                 // familyparameter "CalcrulaResultat" was not wanted in family window - introduced a new family parameter "Ventilation Pressure Drop"
-                dpFamilyParam = familyDocument.FamilyManager.AddPluginParameter(DpParamName, "PG_MECHANICAL_AIRFLOW", "HVACPressure", true);
+                dpFamilyParam = familyDocument.FamilyManager.AddPluginParameter(DpParamName, ParameterExtensions.GroupMechanicalAirflow, ParameterExtensions.TypeHvacPressure, true);
             }
 
             if (flowFamilyParam == null)
             {
-                flowFamilyParam = familyDocument.FamilyManager.AddPluginParameter(AirflowParamName, "PG_MECHANICAL_AIRFLOW", "HVACAirflow", true);
+                flowFamilyParam = familyDocument.FamilyManager.AddPluginParameter(AirflowParamName, ParameterExtensions.GroupMechanicalAirflow, ParameterExtensions.TypeHvacAirflow, true);
             }
 
             foreach (ConnectorElement el in ElementIter.Elements(familyDocument, BuiltInCategory.OST_ConnectorElem))
@@ -930,7 +930,7 @@ namespace BelviLix.Plugins.Revit
             FamilyParameter dataConnectionDescriptionParam = familyDocument.FamilyManager.get_Parameter(DataConnectorDesc);
             if (dataConnectionDescriptionParam == null)
             {
-                dataConnectionDescriptionParam = familyDocument.FamilyManager.AddPluginParameter(DataConnectorDesc, "PG_ELECTRICAL", "Text", true);
+                dataConnectionDescriptionParam = familyDocument.FamilyManager.AddPluginParameter(DataConnectorDesc, ParameterExtensions.GroupElectrical, ParameterExtensions.TypeText, true);
             }
 
             foreach (ConnectorElement el in ElementIter.Elements(familyDocument, BuiltInCategory.OST_ConnectorElem))
