@@ -68,13 +68,13 @@ namespace BelviLix.Plugins.Revit
 
         private AirDevice device;
 
-        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitDoc,
+        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitUiDoc,
          string productCodeAll, string variantId, short sizingMode, string qpdClassName, MemoryStream qpdStream, float offset, float airFlow,
          string sysId = "", AirDevice airDevice = null)
         {
             this.appName = appName;
             app = revitApp;
-            uiDoc = revitDoc;
+            uiDoc = revitUiDoc;
             rfaName = productCodeAll;
             this.variantId = variantId;
             this.sizingMode = sizingMode;
@@ -101,11 +101,11 @@ namespace BelviLix.Plugins.Revit
             }
         }
 
-        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitDoc, MemoryStream qpdStream, AirDevice airDevice)
+        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitUiDoc, MemoryStream qpdStream, AirDevice airDevice)
         {
             this.appName = appName;
             app = revitApp;
-            uiDoc = revitDoc;
+            uiDoc = revitUiDoc;
             rfaName = airDevice.GetProductCodeAll();
             variantId = airDevice.GetSelectedVariantId();
             sizingMode = airDevice.SizingMode;
@@ -124,10 +124,10 @@ namespace BelviLix.Plugins.Revit
         /// <summary>
         /// Constructor to place a family instances from database
         /// </summary>
-        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitDoc,
+        public ProductToRevit(string appName, Autodesk.Revit.ApplicationServices.Application revitApp, UIDocument revitUiDoc,
             AirDevice airDevice, AirDeviceInstance instance)
         {
-            uiDoc = revitDoc;
+            uiDoc = revitUiDoc;
             this.appName = appName;
             app = revitApp;
             device = airDevice;
