@@ -155,9 +155,9 @@ namespace ModelConverter
                 // define a frame. When the normal lies along ±X (within 1e-8 rad), the x axis is
                 // switched to ±Z instead. The sign depends on the normal's direction and on the
                 // sign of scale.Y.
-                bool isRotatedBy180 = IsSameOrOppositeDirection(x, z);
+                bool xIsParallelToNormal = IsSameOrOppositeDirection(x, z);
                 
-                if (isRotatedBy180)
+                if (xIsParallelToNormal)
                 {
                     if (z.dx > 0)
                     {
